@@ -1,0 +1,54 @@
+using System;
+using System.Text;
+using System.IO;
+using System.Data.OleDb;
+
+namespace SwdeFileModule
+{
+    /// <summary>
+    /// Stages rows in a delimited text file named after the table, then loads the whole file into
+    /// that table with one Jet insert.
+    /// </summary>
+    public class FileDataBaseInserter
+    {
+        public string Directory;
+        public string ObjectName;
+
+        StreamWriter fileIDS;
+
+        public FileDataBaseInserter(String directory, String objectName, String fields)
+        {
+            Directory = directory;
+            ObjectName = objectName;
+            fileIDS = new StreamWriter(directory + objectName + ".txt", false, System.Text.Encoding.GetEncoding("ISO-8859-2"));
+            fileIDS.WriteLine(fields);
+        }
+
+        public void Insert(String row)
+        {
+            fileIDS.WriteLine(row);
+        }
+
+        public void BulkInsertAndCleanUp(OleDbCommand command)
+        {
+            fileIDS.Flush();
+            fileIDS.Close();
+
+            // The staged file's first line holds the field names, so the Jet text driver reads it
+            // as the header and the columns line up with the table's.
+            command.CommandText = "insert into [" + ObjectName + "] select * from [Text;DATABASE=" + Directory + ";FMT=Delimited].[" + ObjectName + ".txt]";
+
+            try
+            {
+                command.ExecuteNonQuery();
+            }
+            catch (Exception e)
+            {
+                ErrorContainer.ReportError(e.Message + " : " + e.StackTrace);
+            }
+            // The staged file is deleted even when the insert failed; the error is only reported.
+            File.Delete(Directory + ObjectName + ".txt");
+        }
+
+    }
+}

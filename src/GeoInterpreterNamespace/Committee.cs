@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+
+namespace SwdeFileModule.GeoInterpreterNamespace
+{
+    public class CreateLayerCommand : Committee
+    {
+        public string Name;
+
+        public string Directory;
+        
+        public void Commit()
+        {
+        }
+
+        public bool Default=false;
+    }
+    public class OpenDictionaryCommand : Committee
+    {
+        public string Name;
+
+        public string Path;
+
+        public void Commit()
+        {
+            Dictionary dictionary = new Dictionary();
+
+            dictionary.xmlValuator = new XmlValuator(Path);
+
+            DictionaryCollection.Directories.Add(Name, dictionary);
+        }
+    }
+
+    public class DescribtionGenerator
+    {
+        public DescribtionGenerator(string stringToParse)
+        {
+            string dict = "GetDictionaryValue\\((" + LineReader.name + ",)+" + LineReader.name + "\\)";
+
+            string a = "((" + LineReader.name + ")|(" + dict + "))";
+
+            string generDesc = "GenerateDescription\\((?<a1>(" + a + ",)+" + a + ")\\)";
+
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(generDesc);
+
+            System.Text.RegularExpressions.MatchCollection collection = regex.Matches(stringToParse);
+
+
+            string[] splited = collection[0].Groups["a1"].Value.Split(',');
+
+            Separator = LineReader.GetProperTextValue(splited[0]).GetValue();
+
+            List<TextValue> values = new List<TextValue>();
+
+            for (int i = 1; i < splited.Length; i++)
+            {
+                values.Add(LineReader.GetProperTextValue(splited[i]));
+            }
+
+            FieldNameList = values.ToArray();
+
+
+        }
+
+        public string Separator;
+
+        public TextValue[] FieldNameList;
+    }
+
+    public class PlaceGeo : Committee
+    {
+        public TextValue TableName;
+
+        public TextValue LayerName;
+
+        public DescribtionGenerator DG;
+
+        public void Commit()
+        {
+        }
+    }
+
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Data.Odbc;
+using GisSharpBlog.NetTopologySuite.Geometries;
+
+namespace SwdeFileModule
+{
+    public class GeoLineCollection : GeoSignificantElement
+    {
+        public List<GeoLine> Lines = new List<GeoLine>();
+    }
+    public class GeoAreaCollection : GeoSignificantElement
+    {
+        public List<GeoArea> Areas = new List<GeoArea>();
+    }
+}

@@ -1,0 +1,378 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Odbc;
+
+namespace SwdeFileModule
+{
+    public class TableRow
+    {
+        #region atributes
+
+        public static SortedList<string, string> IDRTableReferences = new SortedList<string, string>();
+
+        public List<ApplicationAttribute> ApplicationAttributes = new List<ApplicationAttribute>();
+
+        public List<ApplicationRelation> ApplicationRelations = new List<ApplicationRelation>();
+
+
+        public string Code;
+
+        public TableType MTableType;
+
+
+        public BaseType MBaseType;
+
+
+        private string id;
+
+        public string idr;
+
+        public LocationInfoSpliter LocationInfo;
+
+        public string ST_OBJ;
+
+        #region Jesli widzi nowa tabele lub nowe pole to zaznacza te wlasciwosc
+
+        public bool NewFields;
+
+        public bool NewTable;
+
+        #endregion
+
+        #endregion
+
+        #region IDRP
+
+        public string IDR
+        {
+            get
+            {
+                return idr;
+            }
+            set
+            {
+                idr = value;
+                if (!IDRTableReferences.ContainsKey(idr))
+                    IDRTableReferences.Add(idr, MTableType.Name);
+            }
+        }
+
+
+        #endregion
+
+        #region IDP
+
+        public string ID
+        {
+            get
+            {
+                return id;
+            }
+
+            set
+            {
+                id = value + MTableType.Name.Substring(2, MTableType.Name.Length - 2);
+            }
+        }
+        #endregion
+
+
+        #region Methods
+
+        public string FindAttributeValue(string name)
+        {
+            foreach (ApplicationAttribute atr in ApplicationAttributes)
+            {
+                if (atr.Attribute.MAttribute.Name == name)
+                    return atr.Value;
+            }
+
+            return "";
+        }
+
+        public string GetDescription(MirrorTableRelationToGeoFile mirrorGr)
+        {
+            string toReturn = "";
+
+            bool IsFirst = true;
+
+            foreach (ApplicationAttribute atr in ApplicationAttributes)
+            {
+                if (mirrorGr.FieldsComposedInDescription.Contains(atr.Attribute.MAttribute.Name))
+                {
+                    if (!IsFirst)
+                    {
+                        toReturn += mirrorGr.FieldSeparator;
+                    }
+                    else
+                        IsFirst = false;
+
+                    toReturn += atr.Value;
+                }
+            }
+
+            return toReturn;
+        }
+
+        public string GetSwdeText(BaseMirrorTableType mirror, TableCreatorTemplate template)
+        {
+            string ret;
+
+            ret = MTableType.MBaseType + "," + Code + "," + MTableType.Name + "," + ID + "," + IDR + "," + ST_OBJ + ";\r\n";
+
+
+
+            foreach (ApplicationAttribute itemat1 in ApplicationAttributes)
+            {
+                if ((itemat1.Attribute.MAttribute.Name != template.Code) && (itemat1.Attribute.MAttribute.Name != template.IDName) && (itemat1.Attribute.MAttribute.Name != template.IDRName) && (itemat1.Attribute.MAttribute.Name != template.ST_OBJName))
+                {
+                    ret = ret + "D," + itemat1.Attribute.MAttribute.Name + ",D," + itemat1.Value + "\r\n";
+                }
+
+
+            }
+
+
+            foreach (ApplicationRelation r in ApplicationRelations)
+            {
+                if (r.IsIDR)
+                {
+                    if (r.JustInCaseField != "")
+                        ret = ret + "WL," + r.JustInCaseField + "," + r.Identifier + ";\r\n";
+                    else
+                        ret = ret + "WL," + r.Relation.MRelation.Name + "," + r.Identifier + ";\r\n";
+
+                }
+                else
+                {
+                    if (r.JustInCaseField != null && r.JustInCaseField != "")
+                        ret = ret + "WG," + r.JustInCaseField + "," + r.ReferenceApplicationName + "," + r.Identifier + ";\r\n";
+                    else
+                        ret = ret + "WG," + r.Relation.MRelation.Name + "," + r.ReferenceApplicationName + "," + r.Identifier + ";\r\n";
+                }
+            }
+            ret = ret + "X;\r\n";
+
+            return ret;
+        }
+
+        List<string> listOfProper = new List<string>();
+
+        #region SQLInserterPart
+
+
+        string command;
+
+        bool first;
+
+        string commandForInserter;
+
+
+
+        public void Insert(OdbcCommand dataBase, BaseMirrorTableType mirror, TableCreatorTemplate template)
+        {
+
+
+            command = "INSERT INTO [" + mirror.TableName + "] (";
+
+
+            commandForInserter = "";
+
+            first = true;
+
+            listOfProper.Clear();
+
+            foreach (ApplicationAttribute apAtr in ApplicationAttributes)
+            {
+
+                ApplicationAttribute attribute = apAtr;
+
+                if (attribute.Value != "")
+                    if (mirror.AttributeTable != null && mirror.AttributeTable.MultiAttributes.ContainsKey(attribute.Attribute.MAttribute.Name))
+                    {
+
+                        string comm = "INSERT INTO [" + mirror.AttributeTable.TableName + "] ([ID],[IDR],[Attribute],[Value],[Type]) values('" + ID + "','" + IDR + "' ,'" + attribute.Attribute.MAttribute.Name + "', '" + attribute.Value + "', '" + attribute.Attribute.MAttribute.MAttributeType + "')";
+
+                        dataBase.CommandText = comm;
+
+                        FileDataBaseInserter ins = DataBaseOperationProvider.GetInserter(mirror.AttributeTable.TableName);
+
+
+                        ins.Insert(ID + "," + IDR + "," + attribute.Attribute.MAttribute.Name + "," + attribute.Value + "," + attribute.Attribute.MAttribute.MAttributeType);
+                    }
+                    else
+                    {
+                        if (listOfProper.Contains(attribute.Attribute.MAttribute.Name))
+                        {
+                            string mtable = mirror.InMemoryTableType.Name + "_MultiAttributes";
+
+                            attribute.Attribute.HasBeenChangedToMultiAttribute = true;
+
+                            string comm = "INSERT INTO [" + mtable + "] ([ID],[IDR],[Attribute],[Value],[Type]) values('" + ID + "','" + IDR + "' ,'" + attribute.Attribute.MAttribute.Name + "', '" + attribute.Value + "', '" + attribute.Attribute.MAttribute.MAttributeType + "')";
+
+                            dataBase.CommandText = comm;
+
+                            FileDataBaseInserter ins = DataBaseOperationProvider.GetInserter(mirror.AttributeTable.TableName);
+
+
+                            ins.Insert(ID + "," + IDR + "," + attribute.Attribute.MAttribute.Name + "," + attribute.Value + "," + attribute.Attribute.MAttribute.MAttributeType);
+
+                            continue;
+                        }
+                        else
+                            listOfProper.Add(attribute.Attribute.MAttribute.Name);
+
+                        if (!first)
+                        {
+                            command += ", ";
+                        }
+                        first = false;
+
+                        command = command + "[" + mirror.BaseFields[attribute.Attribute.MAttribute.Name] + "]";
+                    }
+            }
+
+
+            foreach (ApplicationRelation relation in ApplicationRelations)
+            {
+                ApplicationRelation x = relation;
+                if (x.Identifier != "")
+                    if (mirror.RelationTable != null && mirror.RelationTable.MultiRelations.ContainsKey(x.Relation.MRelation.Name))
+                    {
+
+                        string comm = "INSERT INTO [" + mirror.RelationTable.TableName + "] ([ID],[IDR],[Relation],[ApplicationName],[ID_Relation]) values('" + ID + "','" + IDR + "' ,'" + x.Relation.MRelation.Name + "', '" + x.ReferenceApplicationName + "', '" + x.Identifier + "')";
+
+                        dataBase.CommandText = comm;
+
+                        FileDataBaseInserter ins = DataBaseOperationProvider.GetInserter(mirror.RelationTable.TableName);
+
+                        ins.Insert(ID + "," + IDR + "," + x.Relation.MRelation.Name + "," + x.ReferenceApplicationName + "," + x.Identifier);
+                    }
+                    else
+                    {
+                        if (listOfProper.Contains(x.Relation.MRelation.Name))
+                        {
+                            string mtable = mirror.InMemoryTableType.Name + "_MultiRelations";
+
+                            x.Relation.HasBeenChangedToMultiRelation = true;
+
+                            string comm = "INSERT INTO [" + mtable + "] ([ID],[IDR],[Relation],[ApplicationName],[ID_Relation]) values('" + ID + "','" + IDR + "' ,'" + x.Relation.MRelation.Name + "', '" + x.ReferenceApplicationName + "', '" + x.Identifier + "')";
+                            dataBase.CommandText = comm;
+
+
+                            #region divergedPart
+                            FileDataBaseInserter ins = DataBaseOperationProvider.GetInserter(mtable);
+
+                            ins.Insert(ID + "," + IDR + "," + x.Relation.MRelation.Name + "," + x.ReferenceApplicationName +
+                                         "," + x.Identifier);
+                            #endregion
+                            continue;
+                        }
+
+
+                        listOfProper.Add(x.Relation.MRelation.Name);
+
+
+
+                        if (!first)
+                            command += ", ";
+                        first = false;
+
+                        command = command + "[" + mirror.BaseRelations[x.Relation.MRelation.Name] + "]";
+
+                        x.Relation.ReferenceApplicationName = x.ReferenceApplicationName;
+                    }
+            }
+
+
+            command += ") VALUES(";
+
+
+            listOfProper.Clear();
+
+            first = true;
+
+            foreach (ApplicationAttribute apAtr in ApplicationAttributes)
+            {
+                ApplicationAttribute attribute = apAtr;
+                if (attribute.Value != "")
+                {
+                    if (mirror.AttributeTable != null && mirror.AttributeTable.MultiAttributes.ContainsKey(attribute.Attribute.MAttribute.Name))
+                    {
+
+                        continue;
+                    }
+
+                    if (listOfProper.Contains(attribute.Attribute.MAttribute.Name))
+                    {
+                        continue;
+                    }
+                    else
+                        listOfProper.Add(attribute.Attribute.MAttribute.Name);
+
+                    if (!first) { command += ", "; commandForInserter += ","; }
+                    first = false;
+
+                    command += attribute.Attribute.MAttribute.ModulateSqlValue(attribute.Value);
+                    commandForInserter += attribute.Attribute.MAttribute.ModulateSqlValue(attribute.Value).Replace("'", "\"").Replace("null", "");
+                }
+            }
+
+
+            foreach (ApplicationRelation relation in ApplicationRelations)
+            {
+                ApplicationRelation x = relation;
+
+                if (mirror.RelationTable != null && mirror.RelationTable.MultiRelations.ContainsKey(x.Relation.MRelation.Name))
+                {
+
+                    continue;
+                }
+
+
+                if (x.Relation == null)
+                    continue;
+
+                if (x.Relation.MultiRelation)
+                    continue;
+
+
+                if (listOfProper.Contains(x.Relation.MRelation.Name))
+                {
+                    continue;
+                }
+                else
+                    listOfProper.Add(x.Relation.MRelation.Name);
+
+
+                if (!first) { command += ", "; commandForInserter += ","; }
+                first = false;
+
+                command = command + "'" + (x.Identifier ?? "").Replace("'", "''") + "'";
+
+                commandForInserter = commandForInserter + "\"" + x.Identifier + "\"";
+            }
+
+            command += ")";
+
+            dataBase.CommandText = command;
+
+            dataBase.ExecuteNonQuery();
+
+        }
+
+        #endregion
+
+
+        #endregion
+
+
+    }
+
+    public class GeoTableRow : TableRow
+    {
+        public GeoSignificantElement MGeoSignificantElement;
+
+        public bool Selected = false;
+    }
+}

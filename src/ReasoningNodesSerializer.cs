@@ -1,0 +1,37 @@
+namespace SwdeFileModule
+{
+    using System;
+    using System.IO;
+    using System.Runtime.Serialization.Formatters.Binary;
+
+    public class ReasoningNodesSerializer
+    {
+
+        public ReasoningNodesSerializer()
+        {
+           
+        }
+        public void SerializeObject(String filename, ReasoningNodes objectToSerialize)
+        {
+            Stream stream = File.Open(filename, FileMode.Create);
+            BinaryFormatter formatter = new BinaryFormatter();
+
+       
+            formatter.Serialize(stream, objectToSerialize);
+            stream.Close();
+        }
+
+        public ReasoningNodes DeSerializeObject(String filename)
+        {
+            ReasoningNodes objectToSerialize;
+            Stream stream = File.Open(filename, FileMode.Open);
+            BinaryFormatter formatter = new BinaryFormatter();
+
+           
+            Object obj=formatter.Deserialize(stream);
+            objectToSerialize=(ReasoningNodes)obj;
+            stream.Close();
+            return objectToSerialize;
+        }
+    }
+}
