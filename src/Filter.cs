@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using System.Windows.Forms;
-using SwdeControls;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Algorithm;
 using Coordinate = NetTopologySuite.Geometries.Coordinate;

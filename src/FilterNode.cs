@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using swde;
+using SwdeFileModule;
 using System.Data;
 
 namespace SwdeFileModule

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GisSharpBlog.NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace SwdeFileModule
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using GisSharpBlog.NetTopologySuite.Geometries;
-using GisSharpBlog.NetTopologySuite.IO;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.IO;
 using System.Data.OleDb;
 
 namespace SwdeFileModule
@@ -44,7 +44,7 @@ namespace SwdeFileModule
         public string Directory;
         string directory;
 
-        SortedList<string, GisSharpBlog.NetTopologySuite.Geometries.Point> pointTableElements = new SortedList<string,GisSharpBlog.NetTopologySuite.Geometries.Point>();
+        SortedList<string, NetTopologySuite.Geometries.Point> pointTableElements = new SortedList<string,NetTopologySuite.Geometries.Point>();
         List<Geometry> geoCollection = new List<Geometry>();
         public GeoLayer(String directory, String _layerName,TableType tt)
         {
@@ -78,7 +78,7 @@ namespace SwdeFileModule
         /// </summary>
         public GeoVector GetVector(string ID)
         {
-            GisSharpBlog.NetTopologySuite.Geometries.Point p;
+            NetTopologySuite.Geometries.Point p;
             try
             {
                 p = pointTableElements[ID];
@@ -90,40 +90,40 @@ namespace SwdeFileModule
             return new GeoVector(p.X,p.Y,p.Z);
         }
 
-        public void Insert(GeoRow row,String tableName,OleDbCommand dataBaseCommand1)
+        public void Insert(GeoRow row,String tableName,OleDbCommand dataBaseCommand1 = null)
         {
 
             try
             {
                 // Points are always indexed by ID and by IDR, when different, so other records can
                 // find their vertices even when no point layer is written.
-                if (row.MGeometry is GisSharpBlog.NetTopologySuite.Geometries.Point)
+                if (row.MGeometry is NetTopologySuite.Geometries.Point)
                 {
                     if (row.MTableRow.ID != "")
                     {
 
                         // A duplicate key throws and the catch drops the whole row, so it is
                         // neither indexed further nor written.
-                        pointTableElements.Add(row.MTableRow.ID, (GisSharpBlog.NetTopologySuite.Geometries.Point)row.MGeometry);
+                        pointTableElements.Add(row.MTableRow.ID, (NetTopologySuite.Geometries.Point)row.MGeometry);
 
                         if (row.MTableRow.IDR != "" && row.MTableRow.IDR != row.MTableRow.ID)
                         {
 
-                            pointTableElements.Add(row.MTableRow.IDR, (GisSharpBlog.NetTopologySuite.Geometries.Point)row.MGeometry);
+                            pointTableElements.Add(row.MTableRow.IDR, (NetTopologySuite.Geometries.Point)row.MGeometry);
 
 
                         }
 
                     }
                     else if (row.MTableRow.IDR != "")
-                        pointTableElements.Add(row.MTableRow.IDR, (GisSharpBlog.NetTopologySuite.Geometries.Point)row.MGeometry);
+                        pointTableElements.Add(row.MTableRow.IDR, (NetTopologySuite.Geometries.Point)row.MGeometry);
 
                     // The CREATE_* flags control only what reaches the shapefile, not the point
                     // index.
                     if (!CREATE_POINT) return;
 
                 }
-                else if (row.MGeometry is GisSharpBlog.NetTopologySuite.Geometries.MultiPolygon)
+                else if (row.MGeometry is NetTopologySuite.Geometries.MultiPolygon)
                 {
                     if (!CREATE_AREA) return;
                 }
@@ -195,8 +195,8 @@ namespace SwdeFileModule
 
                 File.Delete(directory + LayerName +Suffix+ ".txt");
 
-                GisSharpBlog.NetTopologySuite.Geometries.GeometryCollection gad = new GisSharpBlog.NetTopologySuite.Geometries.GeometryCollection(geoCollection.ToArray());
-                GisSharpBlog.NetTopologySuite.IO.ShapefileWriter sw = new GisSharpBlog.NetTopologySuite.IO.ShapefileWriter();
+                NetTopologySuite.Geometries.GeometryCollection gad = new NetTopologySuite.Geometries.GeometryCollection(geoCollection.ToArray());
+                NetTopologySuite.IO.ShapefileWriter sw = new NetTopologySuite.IO.ShapefileWriter();
                 // An empty layer writes no shapefile, leaving only the dbf.
                 if(gad.Count>0)
                 sw.Write(Directory + LayerName +Suffix, gad);
@@ -215,7 +215,7 @@ namespace SwdeFileModule
     public class GeoRow
     {
         public TableRow MTableRow;
-        public GisSharpBlog.NetTopologySuite.Geometries.Geometry MGeometry;
+        public NetTopologySuite.Geometries.Geometry MGeometry;
 
         public GeoRow()
         {

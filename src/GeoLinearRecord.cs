@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GisSharpBlog.NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace SwdeFileModule
 {   
@@ -241,11 +241,11 @@ namespace SwdeFileModule
                 foreach (var item2 in item.Segments)
                 {
                     var v = item2.Position.GetVector(mirrors);
-                    c.Add(new Coordinate(v.X, v.Y, v.Z));
+                    c.Add(new CoordinateZ(v.X, v.Y, v.Z));
                 }
                 // The last node closes each coordinate list after the segment vertices.
                 var v3 = item.LastNode.GetVector(mirrors);
-                c.Add(new Coordinate(v3.X, v3.Y, v3.Z));
+                c.Add(new CoordinateZ(v3.X, v3.Y, v3.Z));
             }
             GeoRow r = new GeoRow();
             // The list passed in here is never filled, so the geometry comes out empty whatever

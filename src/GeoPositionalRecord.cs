@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using GisSharpBlog.NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
 
 
 namespace SwdeFileModule

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Data.Odbc;
-using GisSharpBlog.NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace SwdeFileModule
 {

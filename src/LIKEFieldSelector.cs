@@ -16,7 +16,7 @@ namespace SwdeFileModule
         {
 
 
-            if (MFieldAttribute.MAttribute.MAttributeType == swde.AttributeType.Varchar)
+            if (MFieldAttribute.MAttribute.MAttributeType == SwdeFileModule.AttributeType.Varchar)
             {
                 if (value.Contains("$wartość")) return "(" + value.Replace("$wartość", "[" + MFieldAttribute.MAttribute.Name + "]") + ")";
                 else
@@ -24,7 +24,7 @@ namespace SwdeFileModule
             }
             else
             {
-                if (MFieldAttribute.MAttribute.MAttributeType == swde.AttributeType.DECIMAL || MFieldAttribute.MAttribute.MAttributeType == swde.AttributeType.DOUBLE)
+                if (MFieldAttribute.MAttribute.MAttributeType == SwdeFileModule.AttributeType.DECIMAL || MFieldAttribute.MAttribute.MAttributeType == SwdeFileModule.AttributeType.DOUBLE)
                 {
                     if (value.Contains("$wartość")) return "(" + value.Replace("$wartość", "[" + MFieldAttribute.MAttribute.Name + "]") + ")";
                 }

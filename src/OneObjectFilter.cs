@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using swde;
+using SwdeFileModule;
 using System.Data.OleDb;
 using System.Windows.Forms;
 namespace SwdeFileModule

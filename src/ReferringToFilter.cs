@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using swde;
+using SwdeFileModule;
 using System.Runtime.Serialization;
 using System.Data.OleDb;
 

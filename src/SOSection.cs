@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.OleDb;
-using NetTopologySuite.Coordinates;
 using NetTopologySuite.IO;
 
 namespace SwdeFileModule

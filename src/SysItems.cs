@@ -62,7 +62,7 @@ namespace SwdeFileModule
 		{
 			// The short relation name is the fallback whenever the comment is empty, even when
 			// comment naming is requested.
-			if (naming == RelationNaming.ShortName || MRelation.Comment=="")
+			if (naming == RelationNaming.RelationName || MRelation.Comment=="")
 				return SqlPreparation.PrepareFieldName(MRelation.Name);
 			else
 				return	SqlPreparation.PrepareFieldName(MRelation.Comment);
