@@ -177,7 +177,7 @@ namespace SwdeFileModule
             {
                 OutBase fStructure = null;
 
-
+                MainDir = dir;
 
 
 

@@ -93,7 +93,7 @@ namespace SwdeFileModule
                 connection.Close();
 
                 OdbcConnection odbcConnection 
-                    = new OdbcConnection("Driver={Microsoft Access Driver (*.mdb)};DBQ=" + destinateDirectory + "baza.mdb" + ";Exclusive=1;");
+                    = new OdbcConnection("Driver={Microsoft Access Driver (*.mdb)};Database=" + destinateDirectory + "baza.mdb" + ";Exclusive=1;");
                 odbcConnection.Open();
                 OdbcCommand odbcCommand = odbcConnection.CreateCommand();
                 SOSection.CurrentComand = new CommandAdapter(odbcCommand);

@@ -246,10 +246,9 @@ namespace SwdeFileModule
                 // The last node closes each coordinate list after the segment vertices.
                 var v3 = item.LastNode.GetVector(mirrors);
                 c.Add(new CoordinateZ(v3.X, v3.Y, v3.Z));
+                ls.Add(new LineString(c.ToArray()));
             }
             GeoRow r = new GeoRow();
-            // The list passed in here is never filled, so the geometry comes out empty whatever
-            // coordinates were resolved.
             r.MGeometry = new MultiLineString(ls.ToArray());
             r.MTableRow = CurrentTableRow;
             yield return r;

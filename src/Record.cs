@@ -89,9 +89,10 @@ namespace SwdeFileModule
             }
            
             string s = swdeFile.LastLine;
-            // Text after the first ';' is ignored; fields are comma separated, and field 0 is
-            // unused.
+            // Text after the first ';' is ignored; fields are comma separated, and field 0 is the
+            // base type.
             string[] slines = s.Split(';')[0].Split(',');
+            MBaseType = (BaseType)Enum.Parse(typeof(BaseType), slines[0]);
             Code = slines[1];
             ApplicationType = slines[2];
             ID = slines[3];
