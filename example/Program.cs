@@ -1,6 +1,8 @@
 // Example caller of SwdeFileModule: does a caller's part (settings and dictionaries), imports the
-// SWDE file named on the command line into a project folder and prints what it made.
+// SWDE file named on the command line into a project folder and prints what it made; with
+// TYPE ATTRIBUTE TEXT it exports the chosen records to wynik.swd with a report raport.html.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using SwdeFileModule;
 
@@ -42,6 +44,22 @@ namespace SwdeFileModule.Example
             foreach (BaseMirrorTableType mirror in projection.MirrorCollection.Values)
                 if (mirror.LayerName != null && File.Exists(dir + mirror.LayerName))
                     Console.WriteLine("warstwa " + dir + mirror.LayerName);
+
+            if (args.Length == 5)
+            {
+                // The records of TYPE whose ATTRIBUTE contains TEXT, with the records they relate to.
+                RecordValueSelector selector = new RecordValueSelector(null, args[2], projection);
+                selector.Values.Add(new KeyValuePair<string, FieldSelector>(args[3],
+                    new LIKEFieldSelector(projection.MirrorCollection[args[2]].InMemoryTableType.FieldAttributes[args[3]], args[4])));
+                FilterNode node = new FilterNode(projection, "przykład", string.Join(" ", args, 2, 3));
+                node.SubFilters.Add(selector);
+                RecordsClassifier classifier = new RecordsClassifier(node, "", true);
+                classifier.FullAllTables();
+                DataBaseOperationProvider.SaveToSwde(dir + "wynik.swd", dir + "plik.swd", projection, classifier);
+                classifier.RefreshGenerating().Generate(dir + "raport.html", projection);
+                Console.WriteLine("eksport " + dir + "wynik.swd");
+                Console.WriteLine("raport " + dir + "raport.html");
+            }
             projection.Dispose();
             ErrorContainer.Close();
             return 0;

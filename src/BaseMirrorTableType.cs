@@ -116,23 +116,20 @@ namespace SwdeFileModule
         {
             tableRow = new TableRow();
             tableRow.MTableType = InMemoryTableType;
-            // The first four columns are always ID, IDR, Code and ST_OBJ; attribute columns start
-            // at index 4.
-            tableRow.ID = dataReader.GetString(0);
+            // The first two columns are always ID and IDR, and attribute columns start at index 2.
+            // The stored ID already ends with the type, which the ID setter appends again.
+            tableRow.ID = dataReader.GetString(0).Substring(0, dataReader.GetString(0).Length - InMemoryTableType.Name.Length + 2);
             tableRow.IDR = dataReader.GetString(1);
-            tableRow.Code = dataReader.GetString(2);
-            tableRow.ST_OBJ = dataReader.GetString(3);
 
-            int j, i;
+            int j = 2, i;
             string cellValue;
             ApplicationAttribute attribute;
 
             try
             {
-                // Multi-valued attributes have no column in the main table, so i-- keeps the
-                // column index j moving while the attribute index i stays put on the next pass.
-                j = 4;
-                for (i = 4; i < InMemoryTableType.FieldAttributes.Count && j < dataReader.FieldCount; j++, i++)
+                // Multi-valued attributes have no column in the main table, so j-- keeps the
+                // column index j put while the attribute index i moves on.
+                for (i = 2; i < InMemoryTableType.FieldAttributes.Count && j < dataReader.FieldCount; j++, i++)
                 {
                     if (!InMemoryTableType.FieldAttributes.Values[i].MultiAttribute)
                     {
@@ -150,7 +147,7 @@ namespace SwdeFileModule
                         }
                     }
                     else
-                        i--;
+                        j--;
                 }
             }
             catch (Exception ex)
@@ -162,10 +159,10 @@ namespace SwdeFileModule
                 System.Windows.Forms.MessageBox.Show(command.CommandText, "Informacja", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
             }
 
-            // Relation columns follow the attribute columns; ss counts skipped multi-relations,
-            // which have no column. E.g. with 10 attributes, column 12 maps to element 2 + ss.
-            int ss = 0;
-            for (i = InMemoryTableType.FieldAttributes.Count; i < dataReader.FieldCount && (i - InMemoryTableType.FieldAttributes.Count + ss) < InMemoryTableType.FieldElements.Count; i++)
+            // Relation columns follow the attribute columns, from column j on; ss counts the
+            // multi-valued attributes and skipped multi-relations, which have no column.
+            int ss = InMemoryTableType.FieldAttributes.Count - j;
+            for (i = j; i < dataReader.FieldCount && (i - InMemoryTableType.FieldAttributes.Count + ss) < InMemoryTableType.FieldElements.Count; i++)
             {
                 while (InMemoryTableType.FieldElements.Values[i - InMemoryTableType.FieldAttributes.Count + ss].MultiRelation)
                 { ss++; }
@@ -173,9 +170,9 @@ namespace SwdeFileModule
                 if (cellValue != "")
                 {
                     ApplicationRelation relation = new ApplicationRelation();
+                    relation.Identifier = cellValue;
                     relation.ReferenceApplicationName = InMemoryTableType.FieldElements.Values[i - InMemoryTableType.FieldAttributes.Count + ss].ReferenceApplicationName;
                     relation.Relation = InMemoryTableType.FieldElements.Values[i - InMemoryTableType.FieldAttributes.Count + ss];
-                    relation.Identifier = cellValue;
                     tableRow.ApplicationRelations.Add(relation);
                 }
             }
@@ -190,7 +187,7 @@ namespace SwdeFileModule
                 {
                     ApplicationRelation relation = new ApplicationRelation();
                     // A non-empty reference name in column 3 means the target is given by ID in
-                    // column 4; otherwise column 5 holds an IDR.
+                    // column 4; otherwise column 4 holds an IDR.
                     if (relationsDataReader.GetString(3) != "")
                     {
                         relation.Identifier = relationsDataReader.GetValue(4).ToString();
@@ -204,7 +201,7 @@ namespace SwdeFileModule
                     else
                     {
                         relation.IsIDR = true;
-                        relation.Identifier = relationsDataReader.GetValue(5).ToString();
+                        relation.Identifier = relationsDataReader.GetValue(4).ToString();
                         relation.Relation = InMemoryTableType.FieldElements[
                           relationsDataReader.GetValue(2).ToString()
                           ];

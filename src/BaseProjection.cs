@@ -110,7 +110,7 @@ namespace SwdeFileModule
 
                 GroupsClass grupy = new GroupsClass(General.GeneralDirectory + @"slowniki\slownik_wartosci_pol.xls");
                 Groups = grupy.GetGroups();
-
+                MTableFieldDictionary = new TableFieldReader(General.GeneralDirectory + @"slowniki\slownik_tabel_i_pol.xls").GetTableFieldDictionary();
 
             }
             catch (Exception err)
@@ -193,7 +193,7 @@ namespace SwdeFileModule
 
                 GroupsClass grupy = new GroupsClass(General.GeneralDirectory + @"slowniki\slownik_wartosci_pol.xls");
                 Groups = grupy.GetGroups();
-
+                MTableFieldDictionary = new TableFieldReader(General.GeneralDirectory + @"slowniki\slownik_tabel_i_pol.xls").GetTableFieldDictionary();
 
                 oledbConnection = new OleDbConnection(@"Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" +
                 dir + "baza.mdb");

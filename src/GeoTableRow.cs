@@ -137,7 +137,7 @@ namespace SwdeFileModule
             {
                 if (r.IsIDR)
                 {
-                    if (r.JustInCaseField != "")
+                    if (r.JustInCaseField != null && r.JustInCaseField != "")
                         ret = ret + "WL," + r.JustInCaseField + "," + r.Identifier + ";\r\n";
                     else
                         ret = ret + "WL," + r.Relation.MRelation.Name + "," + r.Identifier + ";\r\n";

@@ -427,8 +427,8 @@ namespace SwdeFileModule
 
         /// <summary>
         /// Builds one new working table for every relation target of tableType, reached from the
-        /// records in oldName, and then recurses into each target. Types that occur again are not
-        /// stopped here. The recursion only ends if the relations run out.
+        /// records in oldName, and then recurses into each target. As in FullfillNodes, a type
+        /// already on the path to the root gets its table but is not followed again.
         /// </summary>
         public void ForwardTablesFullfilling(string tableType, string oldName, TableReasoningNode node)
         {
@@ -547,7 +547,8 @@ namespace SwdeFileModule
                 }
 
 
-                ForwardTablesFullfilling(kp.Key, kp.Value,trn);
+                if (node == null || !ExistInTree(kp.Key, node))
+                    ForwardTablesFullfilling(kp.Key, kp.Value,trn);
 
             }
 

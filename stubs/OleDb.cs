@@ -210,7 +210,13 @@ namespace System.Data.OleDb
                 throw new InvalidOperationException("Połączenie nie jest otwarte.");
             Match into = selectInto.Match(sql);
             if (into.Success)
-                sql = "CREATE TABLE " + into.Groups["table"].Value + " AS SELECT " + into.Groups["columns"].Value + " " + into.Groups["rest"].Value;
+            {
+                // Jet lets the columns of a derived table keep the name of their table.
+                string columns = into.Groups["columns"].Value;
+                if (Regex.IsMatch(into.Groups["rest"].Value, @"^from\s*\(", RegexOptions.IgnoreCase))
+                    columns = Regex.Replace(columns, @"\[[^\]]+\]\.", "");
+                sql = "CREATE TABLE " + into.Groups["table"].Value + " AS SELECT " + columns + " " + into.Groups["rest"].Value;
+            }
             sql = RemoveUnionParentheses(sql);
             sql = Regex.Replace(sql, @"\]\s*\+\s*\[", "] || [");
             sql = Regex.Replace(sql, @"\bMid\s*\(", "substr(", RegexOptions.IgnoreCase);
