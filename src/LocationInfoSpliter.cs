@@ -189,7 +189,7 @@ namespace SwdeFileModule
         public static string GetAldterSqlText(string table)
         {
 
-            return "aldter table [" + table + "] add [WOJ_KOD] varchar(2), [POW_KOD] varchar(2), [GM_KOD] varchar(2), [OBR_EW_KOD] varchar(4), [WOJ_NAME] varchar(20), [POW_NAME] varchar(30), [GM_NAME] varchar(25), [OBR_EW_NAME] varchar(30)";
+            return "alter table [" + table + "] add [WOJ_KOD] varchar(2), [POW_KOD] varchar(2), [GM_KOD] varchar(2), [OBR_EW_KOD] varchar(4), [WOJ_NAME] varchar(20), [POW_NAME] varchar(30), [GM_NAME] varchar(25), [OBR_EW_NAME] varchar(30)";
         }
 
         public static string GetDefValue()

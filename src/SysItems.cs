@@ -671,7 +671,7 @@ namespace SwdeFileModule
 
 		public static void ExecuteBeyond(OleDbCommand dbCommand)
 		{
-	
+			((ThreadQuery)q.Dequeue()).Please(dbCommand.CommandText);
 		}
 	}
 

@@ -11,6 +11,13 @@ namespace SwdeFileModule.GeoInterpreterNamespace
         
         public void Commit()
         {
+            GeoLayer layer = new GeoLayer(Directory, Name, new TableType(""));
+            LayerCollection.Layers[Name] = layer;
+            if (Default)
+            {
+                LayerCollection.Default = new KeyValuePair<string, GeoLayer>(Name, layer);
+                LayerCollection.DefaultDefined = true;
+            }
         }
 
         public bool Default=false;

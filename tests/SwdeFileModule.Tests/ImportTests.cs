@@ -139,7 +139,7 @@ namespace SwdeFileModule.Tests
 
             Assert.Equal("G5IDD", TableType.Dictionary.GetValue("G5DZE"));
             Assert.Equal("", TableType.Dictionary.GetValue("G5OBR"));
-            Assert.Equal("Zalesie", TableType.ObrebyDictionary.GetValue("02", "11", "01", "0002"));
+            Assert.Equal("Zalesie Dolne", TableType.ObrebyDictionary.GetValue("02", "11", "01", "0003"));
             Assert.Equal("", TableType.ObrebyDictionary.GetValue("02", "11", "02", "0002"));
         }
 
