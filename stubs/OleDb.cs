@@ -222,8 +222,9 @@ namespace System.Data.OleDb
             sql = Regex.Replace(sql, @"\bMid\s*\(", "substr(", RegexOptions.IgnoreCase);
             OdbcCommand command = Connection.Odbc.CreateCommand();
             command.CommandText = sql;
-            foreach (KeyValuePair<string, object> parameter in Parameters.Values.Where(p => withParameters))
-                command.Parameters.AddWithValue(parameter.Key, parameter.Value);
+            if (withParameters)
+                foreach (KeyValuePair<string, object> parameter in Parameters.Values)
+                    command.Parameters.AddWithValue(parameter.Key, parameter.Value);
             return command;
         }
 

@@ -78,7 +78,7 @@ namespace SwdeFileModule.Tests
             BaseProjection projection = Projekt.Import();
             RecordsClassifier classifier = FirstParcel(projection);
             TableReasoningNode root = classifier.MReasoningNodes.Single();
-            Assert.Equal(new[] { "G5PKT", "G5OBR", "G5BUD", "G5OGR" }, root.Nodes.Select(n => n.TableName));
+            Assert.Equal(new[] { "G5PKT", "G5OBR", "G5BUD", "G5JDR", "G5OGR" }, root.Nodes.Select(n => n.TableName));
             TableReasoningNode buildings = root.Nodes.Single(n => n.TableName == "G5BUD");
             Assert.False(buildings.Selected);
             Assert.Equal("G5RDZE", buildings.Relation);

@@ -77,7 +77,7 @@ namespace SwdeFileModule.Tests
 
             BaseMirrorTableType units = projection.MirrorCollection["G5JDR"];
             TableRow[] rows = units.GetTableRows(projection.Command.Connection, template).ToArray();
-            Assert.Equal("RD,,G5JDR,1JDR,JDR1,;\r\nD,G5IJR,D,021101_1.0001.G1\r\nD,G5UWG,D,jednostka do eksportu\r\nX;\r\n", rows[0].GetSwdeText(units, template));
+            Assert.Equal("RD,,G5JDR,1JDR,JDR1,;\r\nD,G5IJR,D,021101_1.0001.G1\r\nD,G5UWG,D,jednostka do eksportu\r\nWG,G5RDZE,G5DZE,1DZE;\r\nX;\r\n", rows[0].GetSwdeText(units, template));
             Assert.Equal("RD,,G5JDR,2JDR,JDR2,;\r\nD,G5IJR,D,021101_1.0002.G2\r\nWL,G5RPOW,JDR1;\r\nX;\r\n", rows[1].GetSwdeText(units, template));
             Assert.Equal(5, projection.MirrorCollection["G5PKT"].GetTableRows(projection.Command.Connection, template).Count());
             projection.Dispose();
