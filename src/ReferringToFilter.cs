@@ -94,7 +94,9 @@ namespace SwdeFileModule
 
             BaseMirrorTableType bMtt = MBaseProjection.MirrorCollection[TableName];
             OleDbCommand Command = MBaseProjection.Command;
+            CreateClearTmpTable(DataBaseTemporaryTableName + "_start");
 
+            CopyValuesToTable(DataBaseTemporaryTableName, DataBaseTemporaryTableName + "_start");
             if (Filters.Count > 0)
             {
                 if (bMtt.InMemoryTableType.FieldElements[ReferenceField].HasBeenChangedToMultiRelation || (bMtt.InMemoryTableType.FieldElements[ReferenceField].MultiRelation == false))
@@ -117,6 +119,10 @@ namespace SwdeFileModule
                 Command.ExecuteNonQuery();
                     
                 }
+                else
+                {
+                    CreateClearTmpTable(DataBaseTemporaryTableName);
+                }
             }
             
             if (bMtt.InMemoryTableType.FieldElements[ReferenceField].HasBeenChangedToMultiRelation || (bMtt.InMemoryTableType.FieldElements[ReferenceField].MultiRelation ))
@@ -124,9 +130,9 @@ namespace SwdeFileModule
                 DeleteTmpTable(DataBaseTemporaryTableName + "_tmp");
                 DeleteTmpTable(DataBaseTemporaryTableName + "_tmp2");
                 Command.CommandText = "select DISTINCT [ID] as [_ID],[IDR] as [_IDR] into [" + DataBaseTemporaryTableName + "_tmp2] from ( select ID,IDR from [" + bMtt.TableName + "_MultiRelations] inner join ["
-                   + DataBaseTemporaryTableName + "] on [" + DataBaseTemporaryTableName + "].[_ID]=[" + bMtt.TableName + "_MultiRelations].[ID_Relation]  union " +
-                    "(select ID,IDR from [" + bMtt.TableName + "_MultiRelations] inner join [" + DataBaseTemporaryTableName + "] on [" +
-                   DataBaseTemporaryTableName + "].[_IDR]=[" + bMtt.TableName + "_MultiRelations].[ID_Relation] ))";
+                   + DataBaseTemporaryTableName + "_start] on [" + DataBaseTemporaryTableName + "_start].[_ID]=[" + bMtt.TableName + "_MultiRelations].[ID_Relation]  union " +
+                    "(select ID,IDR from [" + bMtt.TableName + "_MultiRelations] inner join [" + DataBaseTemporaryTableName + "_start] on [" +
+                   DataBaseTemporaryTableName + "_start].[_IDR]=[" + bMtt.TableName + "_MultiRelations].[ID_Relation] ))";
                 
                 
                 Command.ExecuteNonQuery();

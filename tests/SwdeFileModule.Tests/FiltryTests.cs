@@ -154,8 +154,7 @@ namespace SwdeFileModule.Tests
             pointTwo.SelectionList.Add("2PKTPKT2");
             ReferringToFilter parcelsOfPoint = new ReferringToFilter(pointTwo, null, "G5DZE", "G5RKRG", "G5PKT") { MBaseProjection = projection };
             parcelsOfPoint.RefreshForResult();
-            Assert.Contains("1DZE", Ids(projection, parcelsOfPoint));
-            Assert.DoesNotContain("2DZE", Ids(projection, parcelsOfPoint));
+            Assert.Equal(new[] { "1DZE" }, Ids(projection, parcelsOfPoint));
 
             BeingReferredByFilter precinctOfParcel = new BeingReferredByFilter(null, Parcels(projection, new LIKEFieldSelector(idd, "0002.")))
             { MBaseProjection = projection, TableName = "G5OBR", ReferencedByTable = "G5DZE", ReferenceFieldName = "G5ROBR" };
