@@ -239,7 +239,7 @@ namespace SwdeFileModule
                             FieldElements[lines[1]].ReferenceApplicationName;
 
                         // The target is looked up as "table@field" first, then by field name; the
-                        // last loaded match wins and is cached on the relation field.
+                        // last loaded match wins, is cached on the relation field and joins its MultiRelations.
                         if (ar.ReferenceApplicationName == null)
                         {
                             refTableNames = TableType.Relations.GetTables(TableName + "@" + lines[1]);
@@ -276,7 +276,9 @@ namespace SwdeFileModule
                             }
                         }
 
-
+                        if (ar.ReferenceApplicationName != null && !ar.Relation.MultiRelations.ContainsKey(ar.ReferenceApplicationName)
+                            && handle.MSwdeTablePatterns.MTableTypesCollection.ContainsKey(ar.ReferenceApplicationName))
+                            ar.Relation.MultiRelations.Add(ar.ReferenceApplicationName, handle.MSwdeTablePatterns.MTableTypesCollection[ar.ReferenceApplicationName]);
                     }
                 }
                 else

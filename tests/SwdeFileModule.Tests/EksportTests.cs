@@ -37,7 +37,7 @@ namespace SwdeFileModule.Tests
             classifier.FullAllTables();
             string[] lines = Export(projection, classifier);
 
-            Assert.Equal(new[] { "RD,,G5OBR,1,OBR1,1", "RP,,G5PKT,1,PKT1,1", "RP,,G5PKT,2,PKT2,1", "RO,,G5DZE,1,DZ1,1" }, Headers(lines));
+            Assert.Equal(new[] { "RD,,G5OBR,1,OBR1,1", "RD,,G5JDR,1,JDR1,1", "RP,,G5PKT,1,PKT1,1", "RP,,G5PKT,2,PKT2,1", "RO,,G5DZE,1,DZ1,1" }, Headers(lines));
             Assert.Contains("NS,ZR,Testy 1.0;", lines);
             Assert.DoesNotContain("NS,ZN,Starostwo Powiatowe w Lubinie;", lines);
             Assert.Contains("SO;", lines);
@@ -78,7 +78,8 @@ namespace SwdeFileModule.Tests
             BaseProjection projection = Projekt.Import();
             RecordsClassifier classifier = FirstParcel(projection);
             TableReasoningNode root = classifier.MReasoningNodes.Single();
-            Assert.Equal(new[] { "G5PKT", "G5OBR", "G5BUD", "G5JDR", "G5OGR" }, root.Nodes.Select(n => n.TableName));
+            Assert.Equal(new[] { "G5JDR", "G5PKT", "G5OBR", "G5BUD", "G5JDR", "G5OGR" }, root.Nodes.Select(n => n.TableName));
+            Assert.Equal(new object[] { Reasoning.Forward, true }, new object[] { root.Nodes[0].MReasoning, root.Nodes[0].Selected });
             TableReasoningNode buildings = root.Nodes.Single(n => n.TableName == "G5BUD");
             Assert.False(buildings.Selected);
             Assert.Equal("G5RDZE", buildings.Relation);
@@ -92,7 +93,7 @@ namespace SwdeFileModule.Tests
             Assert.True(next.MReasoningNodes[0].Nodes.Single(n => n.TableName == "G5BUD").Selected);
             Assert.False(next.MReasoningNodes[0].Nodes.Single(n => n.TableName == "G5OGR").Selected);
             next.FullAllTables();
-            Assert.Equal(new[] { "RD,,G5OBR,1,OBR1,1", "RP,,G5PKT,1,PKT1,1", "RP,,G5PKT,2,PKT2,1", "RP,,G5PKT,3,PKT3,1", "RP,,G5PKT,4,PKT4,1",
+            Assert.Equal(new[] { "RD,,G5OBR,1,OBR1,1", "RD,,G5JDR,1,JDR1,1", "RP,,G5PKT,1,PKT1,1", "RP,,G5PKT,2,PKT2,1", "RP,,G5PKT,3,PKT3,1", "RP,,G5PKT,4,PKT4,1",
                 "RO,,G5DZE,1,DZ1,1", "RO,,G5BUD,1,BUD1,1" }, Headers(Export(projection, next)));
             projection.Dispose();
         }
