@@ -13,24 +13,25 @@ namespace SwdeFileModule
         }
         public void SerializeObject(String filename, ReasoningNodes objectToSerialize)
         {
-            Stream stream = File.Open(filename, FileMode.Create);
-            BinaryFormatter formatter = new BinaryFormatter();
+            using (Stream stream = File.Open(filename, FileMode.Create))
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
 
-       
-            formatter.Serialize(stream, objectToSerialize);
-            stream.Close();
+                formatter.Serialize(stream, objectToSerialize);
+            }
         }
 
         public ReasoningNodes DeSerializeObject(String filename)
         {
             ReasoningNodes objectToSerialize;
-            Stream stream = File.Open(filename, FileMode.Open);
-            BinaryFormatter formatter = new BinaryFormatter();
+            using (Stream stream = File.Open(filename, FileMode.Open))
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new SwdeSerializationBinder();
 
-           
-            Object obj=formatter.Deserialize(stream);
-            objectToSerialize=(ReasoningNodes)obj;
-            stream.Close();
+                Object obj=formatter.Deserialize(stream);
+                objectToSerialize=(ReasoningNodes)obj;
+            }
             return objectToSerialize;
         }
     }

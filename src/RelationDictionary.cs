@@ -12,7 +12,7 @@ namespace SwdeFileModule
         public RelationDictionary(string relationFile)
         {
             string line;
-            TextReader tr = new StreamReader(relationFile, Encoding.GetEncoding("ISO-8859-2"));
+            using (TextReader tr = new StreamReader(relationFile, Encoding.GetEncoding("ISO-8859-2")))
             do
             {
                
@@ -20,6 +20,8 @@ namespace SwdeFileModule
                 if (line == null)
                     return;
                 string[] parts = line.Split(new char[]{','});
+                if (parts.Length < 2)
+                    continue;
                 if (relations.ContainsKey(parts[0]))
                 {
                     relations[parts[0]].Add(parts[1]);

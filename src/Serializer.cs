@@ -15,11 +15,12 @@ namespace SwdeFileModule
         {
             try
             {
-                Stream stream = File.Open(filename, FileMode.Create);
-                BinaryFormatter formatter = new BinaryFormatter();
-               
-                formatter.Serialize(stream, objectToSerialize);
-                stream.Close();
+                using (Stream stream = File.Open(filename, FileMode.Create))
+                {
+                    BinaryFormatter formatter = new BinaryFormatter();
+
+                    formatter.Serialize(stream, objectToSerialize);
+                }
             }
             catch (Exception e)
             {
@@ -30,13 +31,14 @@ namespace SwdeFileModule
         public OutBase DeSerializeObject(String filename)
         {
             OutBase objectToSerialize;
-            Stream stream = File.Open(filename, FileMode.Open);
-            BinaryFormatter formatter = new BinaryFormatter();
+            using (Stream stream = File.Open(filename, FileMode.Open))
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new SwdeSerializationBinder();
 
-           
-            Object obj=formatter.Deserialize(stream);
-            objectToSerialize=(OutBase)obj;
-            stream.Close();
+                Object obj=formatter.Deserialize(stream);
+                objectToSerialize=(OutBase)obj;
+            }
             return objectToSerialize;
         }
     }

@@ -5,15 +5,18 @@ namespace SwdeFileModule
 
     public class SwdeSurrogateSelector : ISurrogateSelector
     {
+        private ISurrogateSelector nextSelector;
+
         #region ISurrogateSelector Members
 
         public void ChainSelector(ISurrogateSelector selector)
         {
+            nextSelector = selector;
         }
 
         public ISurrogateSelector GetNextSelector()
         {
-            return this;
+            return nextSelector;
         }
 
         public ISerializationSurrogate GetSurrogate(Type type, StreamingContext context, out ISurrogateSelector selector)

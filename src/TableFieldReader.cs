@@ -17,9 +17,9 @@ namespace SwdeFileModule
       // Reads a fixed range of columns B to E; rows past row 500 are ignored.
       command.CommandText = "SELECT * FROM [Arkusz1$B2:E500]";
 
-      OleDbDataReader dataReader = command.ExecuteReader();
       TableFieldDictionary dic = new TableFieldDictionary();
 
+      using (OleDbDataReader dataReader = command.ExecuteReader())
       while (dataReader.Read())
       {
         // A row is skipped unless all four cells are filled.
@@ -32,7 +32,6 @@ namespace SwdeFileModule
         else
           dic.AddAllPairs(dataReader.GetValue(0).ToString(), dataReader.GetValue(1).ToString(), dataReader.GetValue(2).ToString(), dataReader.GetValue(3).ToString());
       }
-      dataReader.Close();
 
 			return dic;
 

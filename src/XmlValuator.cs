@@ -19,19 +19,19 @@ namespace SwdeFileModule
     private XmlDocument optionDocument = new XmlDocument();
 
     /// <summary>
-    /// Loads the option tree from the second child of the document, normally the root element after
-    /// the XML declaration.
+    /// Loads the option tree from the root element of the document.
     /// </summary>
     public XmlValuator(String fileName)
     {
-      FileStream optionFile = File.OpenRead(fileName);
-      // With no resolver, external entities and DTDs are not fetched.
-      optionDocument.XmlResolver = null;
-      optionDocument.Load(optionFile);
-      optionFile.Close();
+      using (FileStream optionFile = File.OpenRead(fileName))
+      {
+        // With no resolver, external entities and DTDs are not fetched.
+        optionDocument.XmlResolver = null;
+        optionDocument.Load(optionFile);
+      }
 
       values = new KeysValuator();
-      ReadLevel(values, optionDocument.ChildNodes[1]);
+      ReadLevel(values, optionDocument.DocumentElement);
     }
     /// <summary>
     /// Every node must have a value attribute, or this throws. Child keys are their value

@@ -46,14 +46,16 @@ namespace SwdeFileModule.GeoInterpreterNamespace
 
             string a = "((" + LineReader.name + ")|(" + dict + "))";
 
-            string generDesc = "GenerateDescription\\((?<a1>(" + a + ",)+" + a + ")\\)";
+            // Anchored at the end, so a1 runs to the last parenthesis, past those of a dictionary call.
+            string generDesc = "GenerateDescription\\((?<a1>(" + a + ",)+" + a + ")\\)$";
 
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(generDesc);
 
             System.Text.RegularExpressions.MatchCollection collection = regex.Matches(stringToParse);
 
 
-            string[] splited = collection[0].Groups["a1"].Value.Split(',');
+            // A comma inside a dictionary call's parentheses does not split the arguments.
+            string[] splited = System.Text.RegularExpressions.Regex.Split(collection[0].Groups["a1"].Value, ",(?![^(]*\\))");
 
             Separator = LineReader.GetProperTextValue(splited[0]).GetValue();
 

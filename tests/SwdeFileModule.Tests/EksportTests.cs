@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Xunit;
 
@@ -92,6 +94,9 @@ namespace SwdeFileModule.Tests
             new ReasoningNodes(next.MReasoningNodes).Adapt(new ReasoningNodesSerializer().DeSerializeObject(file));
             Assert.True(next.MReasoningNodes[0].Nodes.Single(n => n.TableName == "G5BUD").Selected);
             Assert.False(next.MReasoningNodes[0].Nodes.Single(n => n.TableName == "G5OGR").Selected);
+            using (Stream stream = File.Create(file))
+                new BinaryFormatter().Serialize(stream, new System.Version(1, 0));
+            Assert.Throws<SerializationException>(() => new ReasoningNodesSerializer().DeSerializeObject(file));
             next.FullAllTables();
             Assert.Equal(new[] { "RD,,G5OBR,1,OBR1,1", "RD,,G5JDR,1,JDR1,1", "RP,,G5PKT,1,PKT1,1", "RP,,G5PKT,2,PKT2,1", "RP,,G5PKT,3,PKT3,1", "RP,,G5PKT,4,PKT4,1",
                 "RO,,G5DZE,1,DZ1,1", "RO,,G5BUD,1,BUD1,1" }, Headers(Export(projection, next)));

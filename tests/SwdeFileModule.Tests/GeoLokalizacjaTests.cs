@@ -18,12 +18,12 @@ namespace SwdeFileModule.Tests
         {
             BaseProjection projection = FiltryTests.Reopened();
             string dir = projection.MainDir;
-            File.WriteAllText(dir + "warstwy.xml", "<?xml version=\"1.0\"?><o value=\"warstwy\"><o value=\"G5BUD\"><o value=\"budynki\"/></o></o>");
+            File.WriteAllText(dir + "warstwy.xml", "<?xml version=\"1.0\"?><o value=\"warstwy\"><o value=\"G5BUD\"><o value=\"budynki\"/></o><o value=\"opis\"><o value=\"G5FUZ\"/></o></o>");
             File.WriteAllLines(dir + "skrypt.sgm", new[] {
                 "#dictionary 'warstwy' '" + dir + "warstwy.xml'",
                 "#create_layer 'dzialki' -default",
                 "  #create_layer 'budynki'",
-                "PlaceGeo('G5BUD',GetDictionaryValue('warstwy','G5BUD'),GenerateDescription(' ','G5IDB','G5FUZ'));" });
+                "PlaceGeo('G5BUD',GetDictionaryValue('warstwy','G5BUD'),GenerateDescription(' ','G5IDB',GetDictionaryValue('warstwy','opis')));" });
 
             GeoInterpretedRelations relations = GeoInterpreter.InterpreteGeoFile(dir + "skrypt.sgm", dir);
 

@@ -44,6 +44,9 @@ namespace SwdeFileModule.Tests
             OutBase saved = new Serializer().DeSerializeObject(dir + "konfiguracja.cfg");
             Assert.Equal(projection.MirrorCollection.Keys, saved.Mirrors.Keys);
             Assert.Equal("Dzialki_AFT.shp", saved.Mirrors["G5DZE"].LayerName);
+            using (Stream stream = File.Create(dir + "obcy.cfg"))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new System.Version(1, 0));
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => new Serializer().DeSerializeObject(dir + "obcy.cfg"));
 
             Feature[] parcels = Shapefile.ReadAllFeatures(dir + "Dzialki_AFT.shp", null);
             Assert.True(File.Exists(dir + "Dzialki_AFT.shx"));

@@ -121,6 +121,9 @@ namespace SwdeFileModule.Tests
             Assert.Equal("root", root.value);
             Assert.Equal("zielony", root.values["G5DZE"].values["kolor"].values.Values[0].value);
             Assert.Null(root.values["G5DZE"].values["kolor"].values["zielony"].values);
+
+            File.WriteAllText(file, "<o value=\"root\"><o value=\"G5DZE\"/></o>");
+            Assert.Equal("G5DZE", new XmlValuator(file).GetValues().values.Values[0].value);
         }
 
         [Fact]
