@@ -52,8 +52,8 @@ namespace SwdeFileModule
         //=====================================================================================//
         public string ModulateSqlValue(string val)
         {
-            // A null value becomes the text "null", which Varchar then quotes as a string.
-            if (val == null) val = "null";
+            // A null value is taken as an empty one, which each type writes as null.
+            if (val == null) val = "";
             //Pozbywamy sie delimiterów tworzacych pojedynczy wyraz
             //Sklejamy e'cokolwiek'e, i wstawiamy jako jedno slowo wewnatrz jednego pola.
             val = val.Replace("'", "");

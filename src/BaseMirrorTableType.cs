@@ -112,6 +112,10 @@ namespace SwdeFileModule
         DataColumn column = dt.Columns[2];
         column.ToString();
 
+        // The readers are closed when the enumeration ends or is left early.
+        using (dataReader)
+        using (relationsDataReader)
+        using (attributesDataReader)
         while (dataReader.Read())
         {
             tableRow = new TableRow();

@@ -165,6 +165,7 @@ namespace SwdeFileModule
                     }
                 }
                 odbcConnection.Close();
+                swdeReader.Handle.Close();
                 connection.Open();
                 try
                 {

@@ -145,9 +145,10 @@ namespace SwdeFileModule
         /// </summary>
         private void SaveDbf()
         {
+            OleDbConnection baza = null;
             try
             {
-                OleDbConnection baza = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + General.GeneralDirectory + "slowniki\\baza.mdb");
+                baza = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + General.GeneralDirectory + "slowniki\\baza.mdb");
                 baza.Open();
                 OleDbCommand command = baza.CreateCommand();
                 try
@@ -175,6 +176,10 @@ namespace SwdeFileModule
                 command.Clone();
             }
             catch (Exception ) { }
+            finally
+            {
+                if (baza != null) baza.Close();
+            }
            
 
         }

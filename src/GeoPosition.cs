@@ -222,23 +222,22 @@ namespace SwdeFileModule
                         "INSERT INTO [" + SqlName(Parent_Table) + "_MultiRelations] ([ID],[IDR],[Relation],[ApplicationName],[ID_Relation]) values('" + SqlValue(Parent_ID) + "','" + SqlValue(Parent_IDR) + "' ,'KRA_POINT', '" + SqlValue(tableType) + "', '" + SqlValue(IDR) + "')";
                     var insert = DataBaseOperationProvider.GetInserter(Parent_Table + "_MultiRelations");
                     insert.Insert(Parent_ID + "," + Parent_IDR + ",KRA_POINT," + tableType + "," + IDR);
-                // The field is registered on the referenced table's mirror rather than on
-                // Parent_Table, which differs from the "P" case.
-                if (!SOSection.Mirrors[tableType].InMemoryTableType.FieldElements.ContainsKey("KRA_POINT"))
+                // The field is registered on Parent_Table's mirror, as in the "P" case.
+                if (!SOSection.Mirrors[Parent_Table].InMemoryTableType.FieldElements.ContainsKey("KRA_POINT"))
                 {
-                    TableType tb = SOSection.Mirrors[tableType].InMemoryTableType;
+                    TableType tb = SOSection.Mirrors[Parent_Table].InMemoryTableType;
                     var fe = new FieldElement() { MultiRelation = true ,Created = true };
                     var r =  new Relation() { Name = "KRA_POINT" };
                     fe.MRelation = r;
                     fe.MultiRelations.Add(tableType, SOSection.Mirrors[tableType].InMemoryTableType);
-                    SOSection.Mirrors[tableType].BaseRelations.Add("KRA_POINT", "KRA_POINT");
+                    SOSection.Mirrors[Parent_Table].BaseRelations.Add("KRA_POINT", "KRA_POINT");
                     tb.FieldElements.Add("KRA_POINT", fe);
                 }
                 else
                 {
-                    if(!SOSection.Mirrors[tableType].InMemoryTableType.FieldElements["KRA_POINT"].MultiRelations.ContainsKey(tableType))
+                    if(!SOSection.Mirrors[Parent_Table].InMemoryTableType.FieldElements["KRA_POINT"].MultiRelations.ContainsKey(tableType))
                     {
-                        SOSection.Mirrors[tableType].InMemoryTableType.FieldElements["KRA_POINT"].MultiRelations.Add(tableType, 
+                        SOSection.Mirrors[Parent_Table].InMemoryTableType.FieldElements["KRA_POINT"].MultiRelations.Add(tableType, 
                             SOSection.Mirrors[tableType].InMemoryTableType);
                     }  
                 }

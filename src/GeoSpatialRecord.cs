@@ -226,7 +226,7 @@ namespace SwdeFileModule
                         if (item.Count > 1)
                         {
                             if (!item[0].Equals2D(item[item.Count-1]))
-                                item.Add(item[item.Count-1]);
+                                item.Add(item[0]);
 
                             holesList.Add(new LinearRing(item.ToArray()));
                         }
@@ -238,8 +238,10 @@ namespace SwdeFileModule
                     if (item != null)
                         if (item.Count > 1)
                         {
+                            // Each polygon takes only the holes that lie within its own boundary.
+                            LinearRing shell = new LinearRing(item.ToArray());
                             polygons.Add(
-                                new Polygon(new LinearRing(item.ToArray()),holesList.ToArray())
+                                new Polygon(shell, holesList.FindAll(hole => new Polygon(shell).Contains(hole)).ToArray())
                                 );
                         }
                 }

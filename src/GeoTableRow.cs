@@ -212,7 +212,17 @@ namespace SwdeFileModule
 
                             dataBase.CommandText = comm;
 
-                            FileDataBaseInserter ins = DataBaseOperationProvider.GetInserter(mirror.AttributeTable.TableName);
+                            // A type without multi-valued attributes gets its side table now.
+                            if (mirror.AttributeTable == null)
+                            {
+                                mirror.AttributeTable = new MultiAttributeTable();
+                                mirror.AttributeTable.TableName = mtable;
+                                dataBase.CommandText = "CREATE TABLE [" + mtable + "] ([ID] Varchar(60),[IDR] Varchar(60),[Attribute] Varchar(6),[Value] Varchar(60),[Type] Varchar(10))";
+                                dataBase.ExecuteNonQuery();
+                                DataBaseOperationProvider.AddInserter(mtable, "ID,IDR,Attribute,Value,Type");
+                            }
+
+                            FileDataBaseInserter ins = DataBaseOperationProvider.GetInserter(mtable);
 
 
                             ins.Insert(ID + "," + IDR + "," + attribute.Attribute.MAttribute.Name + "," + attribute.Value + "," + attribute.Attribute.MAttribute.MAttributeType);
@@ -237,7 +247,7 @@ namespace SwdeFileModule
             {
                 ApplicationRelation x = relation;
                 if (x.Identifier != "")
-                    if (mirror.RelationTable != null && mirror.RelationTable.MultiRelations.ContainsKey(x.Relation.MRelation.Name))
+                    if (mirror.RelationTable != null && (mirror.RelationTable.MultiRelations.ContainsKey(x.Relation.MRelation.Name) || x.Relation.MultiRelation))
                     {
 
                         string comm = "INSERT INTO [" + mirror.RelationTable.TableName + "] ([ID],[IDR],[Relation],[ApplicationName],[ID_Relation]) values('" + ID + "','" + IDR + "' ,'" + x.Relation.MRelation.Name + "', '" + x.ReferenceApplicationName + "', '" + x.Identifier + "')";
@@ -334,6 +344,10 @@ namespace SwdeFileModule
                     continue;
 
                 if (x.Relation.MultiRelation)
+                    continue;
+
+                // A relation without an identifier has no column in the list above.
+                if (x.Identifier == "")
                     continue;
 
 

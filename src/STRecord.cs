@@ -85,7 +85,7 @@ namespace SwdeFileModule
                         string[] elements = handle.LastLine.Split(new char[] { ';' })[0].Split(new char[] { ',' });
 
                         //Table not present in mapping and relations file
-                        if (!handle.MSwdeTablePatterns.MRelationCollection.ContainsKey(elements[1]))
+                        if (!handle.MSwdeTablePatterns.MRelationCollection.ContainsKey(elements[1].Trim()))
                         {
                             handle.NextLine();
                             if (handle.Delimiter.IsMultiRelationMark(handle.LastLine))
@@ -115,6 +115,14 @@ namespace SwdeFileModule
                     {
                         FieldElement last = new FieldElement();
                         string[] element = handle.LastLine.Split(new char[] { ';' })[0].Split(new char[] { ',' });
+                        //Table not present in mapping and relations file
+                        if (!handle.MSwdeTablePatterns.MRelationCollection.ContainsKey(element[1]))
+                        {
+                            handle.NextLine();
+                            if (handle.Delimiter.IsSingleElementMark(handle.LastLine))
+                                handle.NextLine();
+                            continue;
+                        }
                         last.MRelation = handle.MSwdeTablePatterns.MRelationCollection[element[1]];
                         handle.NextLine();
                         if (handle.Delimiter.IsSingleElementMark(handle.LastLine))

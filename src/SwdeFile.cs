@@ -50,6 +50,7 @@ namespace SwdeFileModule
         bool isSO = false;
         public void MoveFirst()
         {
+            if (handle != null) handle.Close();
             handle=new StreamReader(fileName,Encoding.GetEncoding("ISO-8859-2"));
             do
             {

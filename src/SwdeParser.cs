@@ -167,15 +167,16 @@ namespace SwdeFileModule
                 if (ea!=null)
                 {
                     ea.AddIdentificationFields(template);
-                    yield return rl=ec.GetTableRow(ea,template);
-                    // Runs only after the caller resumes the iterator, so a consumer that stops
-                    // right after receiving a row never gets its LocationInfo set.
+                    rl=ec.GetTableRow(ea,template);
+                    // Set before the row is handed on, so the caller sees its LocationInfo.
                     if (rl.MTableType.LocationIdentifierName != "") rl.LocationInfo = new LocationInfoSpliter(rl.FindAttributeValue(rl.MTableType.LocationIdentifierName));
+                    yield return rl;
                 }
                 else
                 {
-                    yield return rl=ec.GetTableRow(mirrors[ec.TableName].InMemoryTableType,template);
+                    rl=ec.GetTableRow(mirrors[ec.TableName].InMemoryTableType,template);
                     if (rl.MTableType.LocationIdentifierName != "") rl.LocationInfo = new LocationInfoSpliter(rl.FindAttributeValue(rl.MTableType.LocationIdentifierName));
+                    yield return rl;
                 }
 
 
@@ -187,10 +188,9 @@ namespace SwdeFileModule
                 if (swdeFile.Delimiter.IsRecordEnd(swdeFile.LastLine)) swdeFile.NextLine();
 
                 //IF its Geo than we save some spatial data
-                if ((!(ec is NoSpatialRecord) || ec.TableName == "RC") && GeoLayer.CREATE_LAYER)
+                if ((!(ec is NoSpatialRecord) || ec.TableName == "RC") && GeoLayer.CREATE_LAYER && ec is GeoRecord)
                 {
-                    // Arrives here also for RC records, which may be NoSpatialRecord; the cast
-                    // then yields null.
+                    // An RC record without geometry (NoSpatialRecord) has nothing to place.
                     GeoRecord rd = ec as GeoRecord;
 
                     //Check if any line references unknown arc

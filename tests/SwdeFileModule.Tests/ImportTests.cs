@@ -61,6 +61,28 @@ namespace SwdeFileModule.Tests
         }
 
         [Fact]
+        public void UncommonRecordsKeepTheirRowsRelationsAndGeometry()
+        {
+            string swde = Projekt.Sample()
+                .Replace("WE,G5RKRG;\n", "WE,G5RKRG;\nWE,G5RXXX;\n")
+                .Replace("D,G5NAZ,D,Przylesie;\n", "D,G5NAZ,D,Przylesie;\nD,G5NAZ,D,Przylesie Dolne;\n")
+                .Replace("K,-;\n", "K,-;\nP,P,G5PKT,9;\n")
+                .Replace("D,G5IDD,D,021101_1.0001.1;", "GL;\nK,+;\nP,G,5700300.00,5400000.00;\nP,G,5700300.00,5400010.00;\nP,G,5700310.00,5400010.00;\nP,G,5700310.00,5400000.00;\nPZ;\nLZ;\nD,G5IDD,D,021101_1.0001.1;")
+                .Replace("WL,G5RJDR,JDR2;", "WL,G5RJDR,;")
+                .Replace("P,P,G5PKT,1;\nP,P,G5PKT,2;\nP,P,G5PKT,3;", "P,R,PKT1;\nP,R,PKT2;\nP,R,PKT3;");
+            BaseProjection projection = Projekt.Import(swde);
+
+            Assert.Equal(new[] { "1OBR", "2OBR" }, Rows(projection, "select [_ID] from [G5OBR] order by [_ID]").Select(r => r[0]));
+            Assert.Equal(new[] { "1OBR", "G5NAZ", "Przylesie Dolne" }, Rows(projection, "select [ID],[Attribute],[Value] from [G5OBR_MultiAttributes]").Single());
+            Assert.Equal(new[] { "1DZE", "2DZE" }, Rows(projection, "select [_ID] from [G5DZE] order by [_ID]").Select(r => r[0]));
+            Assert.Equal(new[] { "G5PKT" }, projection.MirrorCollection["G5BUD"].InMemoryTableType.FieldElements["KRA_POINT"].MultiRelations.Keys);
+            Feature[] parcels = Shapefile.ReadAllFeatures(projection.MainDir + "Dzialki_AFT.shp", null);
+            Assert.Equal(new[] { "1DZE 9700", "2DZE 2500" }, parcels.Select(f => f.Attributes["ID"] + " " + System.Math.Round(f.Geometry.Area, 3)).OrderBy(a => a));
+            Assert.Equal(10000, Shapefile.ReadAllFeatures(projection.MainDir + "Budynki_AFT.shp", null).Single().Geometry.Area, 3);
+            projection.Dispose();
+        }
+
+        [Fact]
         public void LinesReachALayerWhenTheCallerAsks()
         {
             GeoLayer.CREATE_LINE = true;
