@@ -117,8 +117,9 @@ namespace SwdeFileModule
             {
                 ErrorContainer.ReportError(err.Message + " : " + err.StackTrace);
                 ErrorContainer.Close();
+                if (oledbConnection != null) oledbConnection.Close();
 
-                throw new Exception();
+                throw new Exception(err.Message, err);
             }
 
         }
@@ -143,6 +144,7 @@ namespace SwdeFileModule
             {
                
             }
+            GC.SuppressFinalize(this);
         }
 
         ~BaseProjection()
@@ -201,10 +203,12 @@ namespace SwdeFileModule
                 command = oledbConnection.CreateCommand();
 
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                ErrorContainer.ReportError(err.Message + " : " + err.StackTrace);
+                ErrorContainer.Close();
 
-
+                throw new Exception(err.Message, err);
             }
         }
         public void SaveToNewSwde(string filePath, FilterNode bigFilter)

@@ -48,12 +48,14 @@ namespace SwdeFileModule
 
         public OutBase CreateFullDataBase(string destinateDirectory, string swdeSourceFile)
         {
+            OleDbConnection connection = null;
+            OdbcConnection odbcConnection = null;
             try
             {
                 File.Copy(swdeSourceFile, destinateDirectory + @"plik.swd");
                 File.Copy(General.GeneralDirectory + @"slowniki\baza.mdb", destinateDirectory + "baza.mdb");
 
-                OleDbConnection connection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0; Data Source="
+                connection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0; Data Source="
                     + destinateDirectory + @"baza.mdb");
                 connection.Open();
                
@@ -92,7 +94,7 @@ namespace SwdeFileModule
                 outBase.Header = swdeReader.GetUntilSO() + "SO;\r\n";
                 connection.Close();
 
-                OdbcConnection odbcConnection 
+                odbcConnection 
                     = new OdbcConnection("Driver={Microsoft Access Driver (*.mdb)};Database=" + destinateDirectory + "baza.mdb" + ";Exclusive=1;");
                 odbcConnection.Open();
                 OdbcCommand odbcCommand = odbcConnection.CreateCommand();
@@ -201,6 +203,8 @@ namespace SwdeFileModule
             }
             catch (Exception e)
             {
+                if (odbcConnection != null) odbcConnection.Close();
+                if (connection != null) connection.Close();
                 ErrorContainer.ReportError(e.Message + " : " + e.StackTrace);
                 System.Windows.Forms.MessageBox.Show(e.Message + ":::" + e.StackTrace);
             }

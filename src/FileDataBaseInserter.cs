@@ -41,13 +41,14 @@ namespace SwdeFileModule
             try
             {
                 command.ExecuteNonQuery();
+                // The staged file is deleted only when the insert went through; after a failure it
+                // stays beside the database with its rows, and the error is reported.
+                File.Delete(Directory + ObjectName + ".txt");
             }
             catch (Exception e)
             {
                 ErrorContainer.ReportError(e.Message + " : " + e.StackTrace);
             }
-            // The staged file is deleted even when the insert failed; the error is only reported.
-            File.Delete(Directory + ObjectName + ".txt");
         }
 
     }

@@ -43,9 +43,9 @@ namespace SwdeFileModule
       // Columns B to G: table, attribute, value or "=", then group path cells.
       command.CommandText = "SELECT * FROM [Arkusz1$B2:G200]";
 
-      OleDbDataReader dataReader = command.ExecuteReader();
       SortedList<string, AttributeValueGrouped> grDic = new SortedList<string, AttributeValueGrouped>();
 
+      using (OleDbDataReader dataReader = command.ExecuteReader())
       while (dataReader.Read())
       {
 				string myKey = null;
@@ -104,7 +104,6 @@ namespace SwdeFileModule
 					}
 				}
 			}
-      dataReader.Close();
 
 			return grDic;
 		}

@@ -58,24 +58,26 @@ namespace SwdeFileModule
                 command.CommandText = "select [wojewodztwo_nazwa] from [CD_ADRES_WOJEWODZTWO] where [wojewodztwo_cd]=?";
                 command.Parameters.Clear();
                 command.Parameters.AddWithValue("@woj", WOJ_KOD ?? "");
-                OleDbDataReader reader = command.ExecuteReader();
-                reader.Read();
-                WOJ_NAME = reader.GetString(0);
-                reader.Close();
+                // The readers are closed also when a code is missing and GetString throws.
+                using (OleDbDataReader reader = command.ExecuteReader())
+                {
+                    reader.Read();
+                    WOJ_NAME = reader.GetString(0);
+                }
 
                 command.CommandText = "select [powiat_nazwa] from [CD_ADRES_POWIAT] where [wojewodztwo_cd]=? and [powiat_cd]=?";
                 command.Parameters.Clear();
                 command.Parameters.AddWithValue("@woj", WOJ_KOD ?? "");
                 command.Parameters.AddWithValue("@pow", POW_KOD ?? "");
 
-                reader = command.ExecuteReader();
-                reader.Read();
-                POW_NAME = reader.GetString(0);
-                reader.Close();
+                using (OleDbDataReader reader = command.ExecuteReader())
+                {
+                    reader.Read();
+                    POW_NAME = reader.GetString(0);
+                }
 
                 GM_NAME = TER.GetValue(WOJ_KOD, POW_KOD, GM_KOD);
 
-                reader.Close();
                 // In this overload the precinct name is always its code.
                 OBR_EW_NAME = OBR_EW_KOD;
             }
@@ -100,12 +102,13 @@ namespace SwdeFileModule
                 command.CommandText = "select [wojewodztwo_nazwa] from [CD_ADRES_WOJEWODZTWO] where [wojewodztwo_cd]=?";
                 command.Parameters.Clear();
                 command.Parameters.AddWithValue("@woj", WOJ_KOD ?? "");
-                OleDbDataReader reader = command.ExecuteReader();
-                // Read is not checked, so a code missing from the dictionary makes GetString
-                // throw.
-                reader.Read();
-                WOJ_NAME = reader.GetString(0);
-                reader.Close();
+                using (OleDbDataReader reader = command.ExecuteReader())
+                {
+                    // Read is not checked, so a code missing from the dictionary makes GetString
+                    // throw; the reader is closed all the same.
+                    reader.Read();
+                    WOJ_NAME = reader.GetString(0);
+                }
             }
 
             if (ters.Length > 1)
@@ -116,10 +119,11 @@ namespace SwdeFileModule
                 command.Parameters.AddWithValue("@woj", WOJ_KOD ?? "");
                 command.Parameters.AddWithValue("@pow", POW_KOD ?? "");
 
-                OleDbDataReader reader = command.ExecuteReader();
-                reader.Read();
-                POW_NAME = reader.GetString(0);
-                reader.Close();
+                using (OleDbDataReader reader = command.ExecuteReader())
+                {
+                    reader.Read();
+                    POW_NAME = reader.GetString(0);
+                }
 
             }
 

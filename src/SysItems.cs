@@ -307,7 +307,7 @@ namespace SwdeFileModule
 		{
 			// Only columns not yet created are collected into a single ALTER TABLE statement. Each
 			// one is marked Created as it is added, so a second call adds nothing.
-			string ss = "ALTER TABLE [" + this.Name + "] add(";
+			string ss = "ALTER TABLE [" + mirror.TableName + "] add(";
 			bool frst = true;
 			bool realizable = false;
 			string fe;
@@ -338,10 +338,10 @@ namespace SwdeFileModule
 						if (mirror.AttributeTable == null)
 						{
 							mirror.AttributeTable = new MultiAttributeTable();
-							mirror.AttributeTable.TableName = this.Name + template.AttributeTableNameEnding;
-							// This side table is named after the raw Name and uses narrower widths
-							// than the one built in CreateTableOn, so the same table type gets
-							// different layouts depending on which method creates it.
+							mirror.AttributeTable.TableName = mirror.TableName + template.AttributeTableNameEnding;
+							// This side table uses narrower widths than the one built in
+							// CreateTableOn, so the same table type gets different layouts
+							// depending on which method creates it.
 							temp = "CREATE TABLE [" + mirror.AttributeTable.TableName + "] ([ID] Varchar(50),[IDR] Varchar(50),[Attribute] Varchar(7),[Value] Varchar(50),[Type] Varchar(10))";
 							comand1 = new OleDbCommand(temp, dataBase);
 							comand1.ExecuteNonQuery();
@@ -370,7 +370,7 @@ namespace SwdeFileModule
 						if (mirror.RelationTable == null)
 						{
 							mirror.RelationTable = new MultiRelationTable();
-							mirror.RelationTable.TableName = this.Name + template.RealtionTableNameEnding;
+							mirror.RelationTable.TableName = mirror.TableName + template.RealtionTableNameEnding;
 							temp = "CREATE TABLE [" + mirror.RelationTable.TableName + "] ([ID] Varchar,[IDR] Varchar,[Relation] Varchar,[ApplicationName] Varchar,[ID_Relation] Varchar)";
 							comand1 = new OleDbCommand(temp, dataBase);
 							comand1.ExecuteNonQuery();
@@ -416,7 +416,7 @@ namespace SwdeFileModule
 				{
 					string fieldNameA = i.Value.GetSqlCreatePhrase(template.MFieldNaming);
 					if (i.Value.Indexed)
-						idexstrings.Add("create index index_" + fieldNameA + "_" + tname + " on [" + tname + "] (" + fieldNameA + ")");
+						idexstrings.Add("create index [index_" + fieldNameA + "_" + tname + "] on [" + tname + "] ([" + fieldNameA + "])");
 					i.Value.Created = true;
 					if (frst == false)
 					{
@@ -479,9 +479,9 @@ namespace SwdeFileModule
 					frst = false;
 					string fieldName = i.Value.GetSqlCreatePhrase(template.MRelationNaming);
 					mirror.BaseRelations.Add(i.Value.MRelation.Name, fieldName);
-					// Single-valued relations become Varchar(30) columns, which is narrower than
-					// the 60-character identifier columns.
-					ss += "[" + fieldName + "] Varchar(30)";
+					// Single-valued relations become Varchar(60) columns, as wide as the
+					// identifier columns they point at.
+					ss += "[" + fieldName + "] Varchar(60)";
 					namesLocal += fieldName;
 				}
 				else
@@ -623,8 +623,8 @@ namespace SwdeFileModule
 		private Queue q;
 
 		/// <summary>
-		/// Each instance owns one thread that can be started only once, so Please may be called a
-		/// single time per instance.
+		/// Each call of Please starts a new thread, so an instance taken again from the pool runs
+		/// again.
 		/// </summary>
 		public ThreadQuery(OleDbConnection conn, Queue q1)
 		{
@@ -637,15 +637,21 @@ namespace SwdeFileModule
 
 		private void Execute()
 		{
-			Command.CommandText = query;
-			Command.ExecuteNonQuery();
+			// The runners share one connection, so they use it one at a time.
+			lock (connection)
+			{
+				Command.CommandText = query;
+				Command.ExecuteNonQuery();
+			}
 			// After the query finishes, the instance puts itself back on the shared
-			// non-synchronized queue from a worker thread.
+			// synchronized queue from a worker thread.
 			q.Enqueue(this);
 		}
 		public void Please(string _query)
 		{
 			query = _query;
+			th = new Thread(Execute);
+			th.Priority = ThreadPriority.Highest;
 			th.Start();
 		}
 	}
@@ -661,7 +667,7 @@ namespace SwdeFileModule
 		{
 			connection = con;
 			// The pool holds 16 query runners, and all of them share the one connection passed in.
-			q = new Queue(16);
+			q = Queue.Synchronized(new Queue(16));
 			for (int i = 0; i < 16; i++)
 			{
 				ThreadQuery tq = new ThreadQuery(con,q);

@@ -90,6 +90,17 @@ namespace SwdeFileModule.Tests
             while (ImportTests.Rows(projection, "select [G5PEW] from [G5DZE] where [G5PEW]=19200").Count == 0 && watch.ElapsedMilliseconds < 10000)
                 Thread.Sleep(20);
             Assert.Equal(new[] { "19200", "5000" }, ImportTests.Rows(projection, "select [G5PEW] from [G5DZE] order by [_ID]").Select(r => r[0]));
+
+            // More queries than the pool has runners: each runner is taken again and runs again.
+            for (int k = 1; k <= 17; k++)
+            {
+                projection.Command.CommandText = "update [G5DZE] set [G5PEW]=[G5PEW]+1 where [_ID]='2DZE'";
+                QueryExecutionManager.ExecuteBeyond(projection.Command);
+                watch.Restart();
+                while (ImportTests.Rows(projection, "select [G5PEW] from [G5DZE] where [G5PEW]=" + (5000 + k)).Count == 0 && watch.ElapsedMilliseconds < 10000)
+                    Thread.Sleep(20);
+            }
+            Assert.Equal("5017", ImportTests.Rows(projection, "select [G5PEW] from [G5DZE] where [_ID]='2DZE'").Single()[0]);
             projection.Dispose();
         }
     }

@@ -141,6 +141,14 @@ namespace SwdeFileModule.Tests
             mirror.InMemoryTableType.FieldAttributes.Add("G5PEW", new FieldAttribute { MAttribute = new Attribute { Name = "G5PEW", MAttributeType = AttributeType.DOUBLE } });
             DataBaseOperationProvider.CreateNewInserters(projection.MainDir);
             mirror.InMemoryTableType.AddNewFields(projection.Command.Connection, mirror, new TableCreatorTemplate());
+
+            TableCreatorTemplate comments = new TableCreatorTemplate { MTableNaming = TableNaming.CommentName };
+            TableType named = new TableType("") { Name = "G5KLU", CommentName = "Klasouzytki w dzialce, nr 2" };
+            named.AddIdentificationFields(comments);
+            BaseMirrorTableType namedMirror = named.CreateTableOn(projection.Command.Connection, comments);
+            named.FieldAttributes.Add("G5OFU", new FieldAttribute { MAttribute = new Attribute { Name = "G5OFU", MAttributeType = AttributeType.Varchar } });
+            named.AddNewFields(projection.Command.Connection, namedMirror, comments);
+            Assert.Contains("G5OFU", Rows(projection, "select name from pragma_table_info('Klasouzytki_w_dzialce-_nr_2')").Select(r => r[0]));
             DataBaseOperationProvider.DestroyInserters();
             projection.Command.CommandText = "update [G5OBR] set [G5DOP]='opis', [G5PEW]=1.5";
             projection.Command.ExecuteNonQuery();
