@@ -236,6 +236,8 @@ namespace SwdeFileModule
 
         public static void SaveToSwde(string swdeFileName, string sourceSwde, BaseProjection bp, RecordsClassifier recordsClassifier)
         {
+            TextWriter tw = null;
+            TextReader tr = null;
             try
             {
                 string mainDir = bp.MainDir;
@@ -244,17 +246,17 @@ namespace SwdeFileModule
                 OutBase outBases = bp.MOutBase;
             
 
-                TextWriter tw = new StreamWriter(swdeFileName, false, Encoding.GetEncoding("ISO-8859-2"));
+                tw = new StreamWriter(swdeFileName, false, Encoding.GetEncoding("ISO-8859-2"));
                 TableCreatorTemplate template = new TableCreatorTemplate();
 
-                TextReader tr =
+                tr =
                    new StreamReader(sourceSwde, Encoding.GetEncoding("ISO-8859-2"));
 
                 String str = "";
                 String str2 = "";
                 bool hasNS = false;
-                bool isZN = true;
-                bool isZR = true;
+                bool isZN = false;
+                bool isZR = false;
                 if (_isSN(str))
                 {
                     hasNS = true;
@@ -401,7 +403,7 @@ namespace SwdeFileModule
                             }
                             if (General.IsDemo())
                             {
-                                while (str2.Substring(0, 1) != "X")
+                                while (!str2.StartsWith("X"))
                                 {
                                     if (hasSlownikCheck)
                                     {
@@ -430,7 +432,7 @@ namespace SwdeFileModule
                                 }
                             }
                             else
-                                while (str2.Substring(0, 1) != "X")
+                                while (!str2.StartsWith("X"))
                                 {
                                     tw.Write("\r\n" + str2);
                                     str2 = tr.ReadLine().Trim();
@@ -446,11 +448,11 @@ namespace SwdeFileModule
                     {
                         try
                         {
-                            string str3 = str2.Substring(0, 2);
+                            string str3 = str2.PadRight(2).Substring(0, 2);
                             while (str3 != "X;" && str3 != "XC")
                             {
                                 str2 = tr.ReadLine().Trim();
-                                str3 = str2.Substring(0, 2);
+                                str3 = str2.PadRight(2).Substring(0, 2);
                             }
                         }
                         catch
@@ -461,12 +463,17 @@ namespace SwdeFileModule
 
 
                 tw.Flush();
-                tw.Close();
 
             }
             catch (Exception e)
             {
-
+                ErrorContainer.ReportError(e.Message + " : " + e.StackTrace);
+                throw;
+            }
+            finally
+            {
+                if (tw != null) tw.Close();
+                if (tr != null) tr.Close();
             }
         }
 

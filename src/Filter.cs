@@ -621,8 +621,8 @@ namespace SwdeFileModule
         /// Writes the combined result of filters into the table of parentFilter. Excluded filters
         /// are skipped in the first pass. Among the rest, the first one is unioned with a _tmp
         /// table seeded from filters[0], and each later one is inner-joined on both keys. In a
-        /// second pass, every excluded filter removes rows whose _ID occurs in it. All database
-        /// errors are swallowed, which can leave a partial result.
+        /// second pass, every excluded filter removes rows whose _ID occurs in it. A database error
+        /// outside the guarded drops is reported and reaches the caller.
         /// </summary>
         public static void IntersectFilters(Filter parentFilter, List<Filter> filters)
         {
@@ -803,16 +803,17 @@ namespace SwdeFileModule
                 {
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ErrorContainer.ReportError(e.Message + " : " + e.StackTrace);
+                throw;
             }
         }
 
         /// <summary>
         /// Union counterpart of IntersectFilters. Each later filter's rows are appended with
-        /// INSERT, and exclusions are then removed on _ID as in IntersectFilters. Unlike
-        /// IntersectFilters, this method has no outer catch, so errors from the non-guarded
-        /// commands reach the caller.
+        /// INSERT, and exclusions are then removed on _ID as in IntersectFilters. As in
+        /// IntersectFilters, errors from the non-guarded commands reach the caller.
         /// </summary>
         public static void SumFilters(Filter parentFilter, List<Filter> filters)
         {

@@ -35,8 +35,7 @@ namespace SwdeFileModule
         List<string> UserSelection = new List<string>();
         /// <summary>
         /// Per-type cache of record keys built on the first IsQualifiedForExporting call for that
-        /// type; it is never cleared, so later changes to the working tables are not seen for a
-        /// type already cached.
+        /// type; RefreshGenerating clears it.
         /// </summary>
         SortedList<string, List<string>> RecordsIdentyfications = new SortedList<string, List<string>>();
         /// <summary>
@@ -238,19 +237,14 @@ namespace SwdeFileModule
 
                         RecordsIdentyfications.Add(rh.Type, new List<string>());
                         
-                        // The key shape comes from the first record that triggers the load, not
-                        // from each row. If later records of that type carry a different mix of ID
-                        // and IDR, the lookup below can fail to match.
+                        // Each row is kept in all three key shapes, so every record of the type
+                        // finds its own, whatever mix of ID and IDR it carries. ID and IDR are
+                        // joined by a comma, which neither can hold.
                         while (ret=odr.Read())
                         {
-                            // Concatenation without a separator: ID "12" with IDR "3" and ID "1"
-                            // with IDR "23" both give "123".
-                            if (rh.ID != "" && rh.IDR != "")
-                                RecordsIdentyfications[rh.Type].Add(odr.GetValue(0).ToString() + odr.GetValue(1).ToString());
-                            else if (rh.ID != "")
-                                RecordsIdentyfications[rh.Type].Add(odr.GetValue(0).ToString());
-                            else if (rh.IDR != "")
-                                RecordsIdentyfications[rh.Type].Add(odr.GetValue(1).ToString());
+                                RecordsIdentyfications[rh.Type].Add(odr.GetValue(0).ToString() + "," + odr.GetValue(1).ToString());
+                                RecordsIdentyfications[rh.Type].Add(odr.GetValue(0).ToString() + ",");
+                                RecordsIdentyfications[rh.Type].Add("," + odr.GetValue(1).ToString());
 
                                 
                         }
@@ -315,14 +309,14 @@ namespace SwdeFileModule
                        
                     }
 
-                    // Uses the same key shape as the load above. A record with both ID and IDR
+                    // Uses the key shapes of the load above. A record with both ID and IDR
                     // empty is never exported.
                     if (rh.ID != "" && rh.IDR != "")
-                        return RecordsIdentyfications[rh.Type].Contains(rh.ID + rh.IDR);
+                        return RecordsIdentyfications[rh.Type].Contains(rh.ID + "," + rh.IDR);
                     else if (rh.ID != "")
-                        return RecordsIdentyfications[rh.Type].Contains(rh.ID);
+                        return RecordsIdentyfications[rh.Type].Contains(rh.ID + ",");
                     else if (rh.IDR != "")
-                        return RecordsIdentyfications[rh.Type].Contains(rh.IDR);
+                        return RecordsIdentyfications[rh.Type].Contains("," + rh.IDR);
 
                     return false;  
 
@@ -460,10 +454,15 @@ namespace SwdeFileModule
 							//dobijam poveze po ID_Relation, sto znaci ono sto je sadrzao u polju je sada id-referenca na drugu tabelu. Id reference odgovara redu u tabeli Relations tipa tt.Key. 
 							//U ovim redovima postoji polje relation koje se odnosi na fe.Key . Takodje u ovom redu u Relations se nalazi u polju ApplicationName tt.Key . Ovde cu metodom odabrati relevante redove
 							//pa shodno toj selekciji uqedloniti duplikate. 
-							command.CommandText = "select DISTINCT [ID_Relation] as [" + fe.Key + "] into [" + newTableName + "_tmp] from (select [ID_Relation] from [" + tableType + "_MultiRelations] inner join [" + oldName + "] on [" + tableType + "_MultiRelations].[ID]=[" + oldName + "].[_ID] where ([" + tableType + "_MultiRelations].[ApplicationName]='" + tt.Key + "' or [" + tableType + "_MultiRelations].[ApplicationName]='') union (select [ID_Relation] from [" + tableType + "_MultiRelations] inner join [" + oldName + "] on [" + tableType + "_MultiRelations].[IDR]=[" + oldName + "].[_IDR] where ([" + tableType + "_MultiRelations].[ApplicationName]='" + tt.Key + "' or [" + tableType + "_MultiRelations].[ApplicationName]='') ))";
+							// Only the links of this field, as in Forwarding.
+							command.CommandText = "select DISTINCT [ID_Relation] as [" + fe.Key + "] into [" + newTableName + "_tmp] from (select [ID_Relation] from [" + tableType + "_MultiRelations] inner join [" + oldName + "] on [" + tableType + "_MultiRelations].[ID]=[" + oldName + "].[_ID] where ([" + tableType + "_MultiRelations].[ApplicationName]='" + tt.Key + "' or [" + tableType + "_MultiRelations].[ApplicationName]='') and [" + tableType + "_MultiRelations].[Relation]=? union (select [ID_Relation] from [" + tableType + "_MultiRelations] inner join [" + oldName + "] on [" + tableType + "_MultiRelations].[IDR]=[" + oldName + "].[_IDR] where ([" + tableType + "_MultiRelations].[ApplicationName]='" + tt.Key + "' or [" + tableType + "_MultiRelations].[ApplicationName]='') and [" + tableType + "_MultiRelations].[Relation]=? ))";
+							command.Parameters.Clear();
+							command.Parameters.AddWithValue("@relacja", fe.Key);
+							command.Parameters.AddWithValue("@relacja2", fe.Key);
 
 							string c = command2 = command.CommandText;
 							command.ExecuteNonQuery();
+							command.Parameters.Clear();
 
 
 							// A referenced key may match either _ID or _IDR of the target, so both
@@ -529,8 +528,8 @@ namespace SwdeFileModule
             }
             
             // Recursion runs after every relation of this level is built. When a target type has
-            // no matching child, trn stays null, and the deeper levels then do no backward
-            // filling.
+            // no matching child, a node that only marks the path is made for it: the deeper levels
+            // then do no backward filling, and still stop at a type already on the path.
             foreach (KeyValuePair<string, string> kp in toNodes)
             {
                 TableReasoningNode trn = null;
@@ -546,6 +545,9 @@ namespace SwdeFileModule
                     }
                 }
 
+
+                if (trn == null)
+                    trn = new TableReasoningNode(node) { TableName = kp.Key };
 
                 if (node == null || !ExistInTree(kp.Key, node))
                     ForwardTablesFullfilling(kp.Key, kp.Value,trn);
@@ -568,8 +570,8 @@ namespace SwdeFileModule
 
         /// <summary>
         /// Drops every working table, seeds the tables again from the filters, and returns the
-        /// report collected so far. ExportList is then restarted. The RecordsIdentyfications cache
-        /// is not cleared.
+        /// report collected so far. ExportList, the RecordsIdentyfications cache and the reasoning
+        /// nodes (with the choices made on them) are then made anew.
         /// </summary>
         public HtmlSwdeReport RefreshGenerating()
         {
@@ -609,9 +611,7 @@ namespace SwdeFileModule
                     }
                     else
                     {
-                        // Unlike the constructor, this has no DISTINCT, so a filter table with
-                        // repeated pairs seeds repeated rows.
-                        command.CommandText = "select [_ID],[_IDR] into [Ultimate_Table_" + f.TableName + "] from [" + f.DataBaseTemporaryTableName + "]";
+                        command.CommandText = "select DISTINCT [_ID],[_IDR] into [Ultimate_Table_" + f.TableName + "] from [" + f.DataBaseTemporaryTableName + "]";
                         command.ExecuteNonQuery();
                         UserSelection.Add(f.TableName);
                         EveryTableList.Add(f.TableName);
@@ -623,6 +623,10 @@ namespace SwdeFileModule
             List<ExportDataInfo> expor=ExportList;
             
             ExportList = new List<ExportDataInfo>();
+            RecordsIdentyfications.Clear();
+            ReasoningNodes choices = new ReasoningNodes(MReasoningNodes);
+            MReasoningNodes = GetReasoningNodes();
+            new ReasoningNodes(MReasoningNodes).Adapt(choices);
             return new HtmlSwdeReport(expor);
         }
 
@@ -655,8 +659,8 @@ namespace SwdeFileModule
         /// <summary>
         /// Spreads the selection outward from "Ultimate_Table_&lt;mirrorTable&gt;" into one
         /// "Ultimate_Table_&lt;type&gt;" per target type. It recurses into every type it touches,
-        /// adding rows to types it has already seen, so it only ends when the relations add nothing
-        /// new.
+        /// and into a type it has already seen only when this visit added rows to it, so it ends
+        /// when the relations add nothing new.
         /// </summary>
         public void Forwarding(string mirrorTable)
         {
@@ -759,6 +763,7 @@ namespace SwdeFileModule
                     }
                     else // if it already contains
                     {
+                        int rowsBefore = CountRows("Ultimate_Table_" + tt.Key);
 
                         if (fe.Value.MultiRelation || fe.Value.HasBeenChangedToMultiRelation)
                         {
@@ -778,13 +783,6 @@ namespace SwdeFileModule
 
                             MFilterNode.SubFilters[0].DeleteTmpTable("Ultimate_Table_" + fe.Key + "_tmp");
                             MFilterNode.SubFilters[0].DeleteTmpTable("Ultimate_Table_" + tt.Key + "_t");
-
-                            // Already-seen types are queued again, so each visit spreads any newly
-                            // added rows further.
-                            if (toNodes.Contains(tt.Key) == false)
-                            {
-                                toNodes.Add(tt.Key);
-                            }
 
 
 
@@ -808,7 +806,12 @@ namespace SwdeFileModule
 
 							}
 
-
+                            // An already-seen type is queued again only when this visit added
+                            // rows to it, so each visit spreads the new rows further.
+                            if (toNodes.Contains(tt.Key) == false && CountRows("Ultimate_Table_" + tt.Key) > rowsBefore)
+                            {
+                                toNodes.Add(tt.Key);
+                            }
 
                         }
                         else
@@ -831,7 +834,7 @@ namespace SwdeFileModule
                             MFilterNode.SubFilters[0].DeleteTmpTable("Ultimate_Table_" + fe.Key + "_tmp");
                             MFilterNode.SubFilters[0].DeleteTmpTable("Ultimate_Table_" + tt.Key + "_t");
 
-                            if (toNodes.Contains(tt.Key) == false)
+                            if (toNodes.Contains(tt.Key) == false && CountRows("Ultimate_Table_" + tt.Key) > rowsBefore)
                             {
                                 toNodes.Add(tt.Key);
                             }
@@ -845,6 +848,19 @@ namespace SwdeFileModule
             {
                 Forwarding(s);
             }
+        }
+
+        /// <summary>
+        /// Number of rows in a working table.
+        /// </summary>
+        private int CountRows(string table)
+        {
+            command.CommandText = "select Count(*) from [" + table + "]";
+            OleDbDataReader odr = command.ExecuteReader();
+            odr.Read();
+            int count = Convert.ToInt32(odr.GetValue(0));
+            odr.Close();
+            return count;
         }
 
 

@@ -138,7 +138,7 @@ namespace SwdeFileModule
                 Command.ExecuteNonQuery();
                 AddValuesToTable(DataBaseTemporaryTableName + "_tmp2", DataBaseTemporaryTableName);
 
-                DeleteTmpTable(DataBaseTemporaryTableName + "_tmp");
+                DeleteTmpTable(DataBaseTemporaryTableName + "_tmp2");
             }
 
          MustUpdateResult = false;

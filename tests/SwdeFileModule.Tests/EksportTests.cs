@@ -49,6 +49,13 @@ namespace SwdeFileModule.Tests
             Assert.Contains("D,G5NRP,D,1;", lines);
             Assert.Equal("SWDEX;", lines.Last());
 
+            // A source that ends without its closing lines: the caller hears of it, and what was
+            // written so far is in the file.
+            string source = File.ReadAllText(projection.MainDir + "plik.swd", Encoding.GetEncoding("ISO-8859-2"));
+            File.WriteAllText(projection.MainDir + "urwany.swd", source.Substring(0, source.LastIndexOf("\r\nSX;")), Encoding.GetEncoding("ISO-8859-2"));
+            Assert.Throws<System.NullReferenceException>(() => DataBaseOperationProvider.SaveToSwde(projection.MainDir + "urwany_wynik.swd", projection.MainDir + "urwany.swd", projection, classifier));
+            Assert.Contains(File.ReadAllLines(projection.MainDir + "urwany_wynik.swd", Encoding.GetEncoding("ISO-8859-2")), l => l.StartsWith("RO,,G5DZE,1,DZ1,1;"));
+
             BaseProjection again = Projekt.Import(File.ReadAllText(projection.MainDir + "wynik.swd", Encoding.GetEncoding("ISO-8859-2")).Replace("\r\n", "\n"));
             Assert.Equal(new[] { "1DZE", "DZ1" }, ImportTests.Rows(again, "select [_ID],[_IDR] from [G5DZE]").Single());
             Assert.Equal(2, ImportTests.Rows(again, "select * from [G5PKT]").Count);
@@ -71,6 +78,36 @@ namespace SwdeFileModule.Tests
             Assert.Contains("<tr><td><center>Działki ewidencyjne</center></td><td><center>1</center></td><td><center>9600</center></td><td><center>2</center></td><td><center>12100</center></td></tr>", html);
             Assert.DoesNotContain("Budynki", html);
             Assert.DoesNotContain(ImportTests.Rows(projection, "select name from sqlite_master"), r => r[0].StartsWith("Ultimate_Table_2"));
+
+            // After a refresh the same classifier exports and reports anew.
+            classifier.FullAllTables();
+            Export(projection, classifier);
+            classifier.RefreshGenerating().Generate(file, projection);
+            Assert.Contains("<tr><td><center>Działki ewidencyjne</center></td><td><center>1</center></td><td><center>9600</center></td>", File.ReadAllText(file, Encoding.GetEncoding("windows-1250")));
+            projection.Dispose();
+        }
+
+        [Fact]
+        public void RelationCyclesEndAndEveryRecordFindsItsKey()
+        {
+            string swde = Projekt.Sample()
+                .Replace("SX;\nST;", "W,G5RADR;Adres\nSX;\nST;")
+                .Replace("WE,G5RKRG;\n", "WE,G5RKRG;\nWR,G5RADR;\n")
+                .Replace("SX;\nSO;", "T,G5ADR,RD;Adres\nWR,G5RDZE;\nX;\nSX;\nSO;")
+                .Replace("RO,,G5DZE,1,DZ1,1;", "RD,,G5ADR,1,ADR1,1;\nWG,G5RDZE,G5DZE,1;\nX;\nRO,,G5DZE,1,DZ1,1;")
+                .Replace("WG,G5RKRG,G5PKT,2;", "WG,G5RKRG,G5PKT,2;\nWG,G5RADR,G5ADR,1;")
+                .Replace("RP,,G5PKT,1,PKT1,1;", "RP,,G5PKT,1,,1;");
+            BaseProjection projection = Projekt.Import(swde);
+            string[] expected = { "RD,,G5OBR,1,OBR1,1", "RD,,G5JDR,1,JDR1,1", "RP,,G5PKT,1,,1", "RP,,G5PKT,2,PKT2,1", "RD,,G5ADR,1,ADR1,1", "RO,,G5DZE,1,DZ1,1" };
+
+            RecordsClassifier classifier = FirstParcel(projection);
+            classifier.FullAllTables();
+            Assert.Equal(expected, Headers(Export(projection, classifier)));
+
+            classifier.TideUpTheBase();
+            RecordsClassifier forward = FirstParcel(projection);
+            forward.Forwarding("G5DZE");
+            Assert.Equal(expected, Headers(Export(projection, forward)));
             projection.Dispose();
         }
 
