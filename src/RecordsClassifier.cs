@@ -242,9 +242,9 @@ namespace SwdeFileModule
                         // joined by a comma, which neither can hold.
                         while (ret=odr.Read())
                         {
-                                RecordsIdentyfications[rh.Type].Add(odr.GetValue(0).ToString() + "," + odr.GetValue(1).ToString());
-                                RecordsIdentyfications[rh.Type].Add(odr.GetValue(0).ToString() + ",");
-                                RecordsIdentyfications[rh.Type].Add("," + odr.GetValue(1).ToString());
+                            RecordsIdentyfications[rh.Type].Add(odr.GetValue(0).ToString() + "," + odr.GetValue(1).ToString());
+                            RecordsIdentyfications[rh.Type].Add(odr.GetValue(0).ToString() + ",");
+                            RecordsIdentyfications[rh.Type].Add("," + odr.GetValue(1).ToString());
 
                                 
                         }
