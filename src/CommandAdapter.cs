@@ -6,40 +6,40 @@ namespace SwdeFileModule
 {
     public class CommandAdapter
     {
-        OleDbCommand ole1;
-        OdbcCommand odbc1;
+        OleDbCommand oleCommand;
+        OdbcCommand odbcCommand;
 
         public CommandAdapter(OleDbCommand ole)
         {
-            ole1 = ole;
+            oleCommand = ole;
         }
         public CommandAdapter(OdbcCommand odbc)
         {
-            odbc1 = odbc;
+            odbcCommand = odbc;
         }
 
         public string CommandText
         {
             get {
-                if (ole1 != null)
-                    return ole1.CommandText;
-                return odbc1.CommandText;
+                if (oleCommand != null)
+                    return oleCommand.CommandText;
+                return odbcCommand.CommandText;
             }
             set
             {
-                if (ole1 != null)
-                    ole1.CommandText = value;
+                if (oleCommand != null)
+                    oleCommand.CommandText = value;
                 else
-                    odbc1.CommandText = value;
+                    odbcCommand.CommandText = value;
             }
 
         }
 
         public void ExecuteNonQuery()
         {
-            if(ole1 !=null)
-                ole1.ExecuteNonQuery();
-            else odbc1.ExecuteNonQuery();
+            if(oleCommand !=null)
+                oleCommand.ExecuteNonQuery();
+            else odbcCommand.ExecuteNonQuery();
         }
        
 

@@ -218,8 +218,8 @@ namespace SwdeFileModule
                 Exclusion = false;
             }
             UniqueLink = (String)info.GetValue("UniqueLink", typeof(String));
-            Int32 tmp = (Int32)info.GetValue("SelectionList", typeof(Int32));
-            for (int i = 1; i <= tmp; i++)
+            Int32 selectedCount = (Int32)info.GetValue("SelectionList", typeof(Int32));
+            for (int i = 1; i <= selectedCount; i++)
             {
                 // Selection keys are 1-based, matching the writer.
                 SelectionList.Add((String)info.GetValue("Selected_" + i.ToString(), typeof(String)));
@@ -293,7 +293,7 @@ namespace SwdeFileModule
             }
         }
 
-        private Filter.MustUpdateDelegate w;
+        private Filter.MustUpdateDelegate update;
         /// <summary>
         /// Add and remove are synchronized, so subscribing from several threads does not lose
         /// handlers.
@@ -303,12 +303,12 @@ namespace SwdeFileModule
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             add
             {
-                w += value;
+                update += value;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove
             {
-                w -= value;
+                update -= value;
             }
         }
 
@@ -416,9 +416,9 @@ namespace SwdeFileModule
                 if (mustUpdateView == true)
                 {
                     this.MustUpdateResult = true;
-                    if (w != null)
-                        if (w.GetInvocationList().Length > 0)
-                           w(this);
+                    if (update != null)
+                        if (update.GetInvocationList().Length > 0)
+                           update(this);
                 }
             }
         }

@@ -90,7 +90,7 @@ namespace SwdeFileModule
             return new GeoVector(p.X,p.Y,p.Z);
         }
 
-        public void Insert(GeoRow row,String tableName,OleDbCommand dataBaseCommand1 = null)
+        public void Insert(GeoRow row,String tableName,OleDbCommand dataBaseCommand = null)
         {
 
             try

@@ -97,7 +97,7 @@ namespace SwdeFileModule
 
         private GeoAreaCollection nGeoAreaCollection;
 
-        public GeoAreaCollection MGeoLineCollection()
+        public GeoAreaCollection MGeoAreaCollection()
         {
             if (nGeoAreaCollection != null)
                 return nGeoAreaCollection;
@@ -111,7 +111,7 @@ namespace SwdeFileModule
         public override TableRow GetTableRow(TableType tt, TableCreatorTemplate template)
         {
             GeoTableRow toyield = new GeoTableRow();
-            toyield.MGeoSignificantElement = MGeoLineCollection();
+            toyield.MGeoSignificantElement = MGeoAreaCollection();
 
             foreach (ApplicationAttribute item in GetApplicationAttributes())
             {

@@ -53,35 +53,34 @@ namespace SwdeFileModule
         /// </summary>
         public IEnumerable<SORecord> GetRecords()
         {
-            SORecord res;
             while (!Eof())
             {
                 // Header fields come before the first ';' and are comma separated; at least five
                 // fields are required or indexing throws.
-                string[] LaST = handle.LastLine.Split(';')[0].Split(',');
-                CurrentTableType = LaST[2].Trim();
+                string[] header = handle.LastLine.Split(';')[0].Split(',');
+                CurrentTableType = header[2].Trim();
                 // Must follow CurrentTableType, because the ID setter reads it.
-                ID = LaST[3].Trim();
-                IDR = LaST[4].Trim();
+                ID = header[3].Trim();
+                IDR = header[4].Trim();
                 // Point, line and area checks look only at the first two characters; anything else
                 // becomes a non-spatial record.
                 if (handle.Delimiter.IsPointRecord(handle.LastLine))
                 {
-                    yield return res = new GeoPositionalRecord(handle);
+                    yield return new GeoPositionalRecord(handle);
                 }
                 else
                     if (handle.Delimiter.IsLineRecord(handle.LastLine))
                     {
-                        yield return res = new GeoLinearRecord(handle);
+                        yield return new GeoLinearRecord(handle);
                     }
                     else
                         if (handle.Delimiter.IsAreaRecord(handle.LastLine))
                         {
-                            yield return res = new GeoSpatialRecord(handle);
+                            yield return new GeoSpatialRecord(handle);
                         }
                         else
                         {
-                            yield return res=new NoSpatialRecord(handle);}
+                            yield return new NoSpatialRecord(handle);}
             }
         }
     }

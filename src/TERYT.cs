@@ -21,16 +21,16 @@ namespace SwdeFileModule
       FileStream stream = File.OpenRead(dir + "slowniki\\TERC.xml");
       teritory.Load(stream);
       stream.Close();
-      string a;
+      string code;
       foreach (XmlNode territories in teritory.ChildNodes[1].ChildNodes[0].ChildNodes)
       {
-        a = territories.ChildNodes[0].InnerText +
+        code = territories.ChildNodes[0].InnerText +
                 territories.ChildNodes[1].InnerText + territories.ChildNodes[2].InnerText;
         // Only six-character codes made from the first three fields are kept; the first entry
         // wins.
-        if (a.Length == 6)
-          if (!pairs.ContainsKey(a))
-            pairs.Add(a, territories.ChildNodes[4].InnerText);
+        if (code.Length == 6)
+          if (!pairs.ContainsKey(code))
+            pairs.Add(code, territories.ChildNodes[4].InnerText);
       }
     }
 

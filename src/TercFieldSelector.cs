@@ -53,12 +53,12 @@ namespace SwdeFileModule
         public override string GetChecker()
         {
             String Checker = "(";
-            bool UINT = true;
+            bool first = true;
             foreach (KeyValuePair<int, string> o in TerValues)
             {
-                if (UINT == false)
+                if (first == false)
                     Checker += " or ";
-                UINT = false;
+                first = false;
                 // Doubling single quotes keeps a value inside its SQL string literal.
                 String value = o.Value == null ? null : o.Value.Replace("'", "''");
                 // Keys 0 to 3 map to prefix lengths 2, 4, 6 and 13. Any other key adds nothing to
