@@ -137,9 +137,8 @@ namespace SwdeFileModule
 
             int noSimple = 0;
 
-            foreach (Filter f in Filters)
+            foreach (Filter ff in Filters)
             {
-                Filter ff = f;
                 if (!(ff is OneObjectFilter || ff is GeometryFilter))
                 {
                     noSimple++;
@@ -161,9 +160,8 @@ namespace SwdeFileModule
 
             }
             int count2 = 0;
-            foreach (Filter f in Filters)
+            foreach (Filter ff in Filters)
             {
-                Filter ff = f;
                 if (ff is OneObjectFilter || ff is GeometryFilter)
                 {
                     count2++;
@@ -172,9 +170,8 @@ namespace SwdeFileModule
             }
 
             count2 = 0;
-            foreach (Filter f in FilterStepfathers)
+            foreach (Filter ff in FilterStepfathers)
             {
-                Filter ff = f;
                 count2++;
                 info.AddValue("nosimpleFilterStep_" + count2.ToString(), ff.UniqueLink);
             }
@@ -269,9 +266,8 @@ namespace SwdeFileModule
             if (EquivalentFilterLink != null)
             {
 
-                foreach (Filter f in mainNode.SubFilters)
+                foreach (Filter ff in mainNode.SubFilters)
                 {
-                    Filter ff = f;
                     if (ff.UniqueLink == EquivalentFilterLink)
                     {
                         EquivalentFilter = ff;
@@ -279,9 +275,8 @@ namespace SwdeFileModule
                     }
                 }
             }
-            foreach (Filter f in mainNode.SubFilters)
+            foreach (Filter ff in mainNode.SubFilters)
             {
-                Filter ff = f;
                 if (FilterStepfathersLinks.Contains(ff.UniqueLink))
                     FilterStepfathers.Add(ff);
 
@@ -591,7 +586,6 @@ namespace SwdeFileModule
         /// <param name="destinationTable"></param>
         public void AddValuesToTable(string sourceTable, string destinationTable)
         {
-            OleDbCommand cmd = this.MBaseProjection.Command;
             DeleteTmpTable(sourceTable + destinationTable + "_sd");
             this.MBaseProjection.Command.CommandText = "select DISTINCT [_ID],[_IDR] into [" + sourceTable + destinationTable + "_sd" + "] " +
                                                        "from (select * from [" + sourceTable +

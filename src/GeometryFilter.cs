@@ -76,8 +76,7 @@ namespace SwdeFileModule
             else
             {
                 DeleteTmpTable(DataBaseTemporaryTableName);
-                string StatementString;
-                MBaseProjection.Command.CommandText=StatementString = "select [_ID],[_IDR] into [" + DataBaseTemporaryTableName + "] from [" + TableName + "]";
+                MBaseProjection.Command.CommandText = "select [_ID],[_IDR] into [" + DataBaseTemporaryTableName + "] from [" + TableName + "]";
                MBaseProjection.Command.ExecuteNonQuery();
                
             }
@@ -122,8 +121,7 @@ namespace SwdeFileModule
             else
             {
                 DeleteTmpTable(DataBaseTemporaryTableName);
-                string StatementString;
-                MBaseProjection.Command.CommandText=StatementString = "select [_ID],[_IDR] into [" + DataBaseTemporaryTableName + "] from [" + TableName + "]";
+                MBaseProjection.Command.CommandText = "select [_ID],[_IDR] into [" + DataBaseTemporaryTableName + "] from [" + TableName + "]";
                MBaseProjection.Command.ExecuteNonQuery();
 
             }

@@ -42,7 +42,6 @@ namespace SwdeFileModule
             OneObjectFilterName = (string)info.GetValue("OneObjectFilterName", typeof(string));
 
             MustUpdateView = true;
-            MustUpdateView = true;
         }
 
         public override void SerializeMe(SerializationInfo info, StreamingContext ctxt)

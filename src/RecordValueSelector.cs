@@ -16,7 +16,6 @@ namespace SwdeFileModule
             this.ParentFilter = parent;
             this.MBaseProjection = _bp;
             this.TableName = tableName;
-           string temporaryTableName = this.DataBaseTemporaryTableName;           
         }
 
         public RecordValueSelector(SerializationInfo info, StreamingContext ctxt):base()
