@@ -383,7 +383,6 @@ namespace SwdeFileModule
             {
                 //dobijam poveze po ID_Relation
                 command.CommandText = "select DISTINCT [ID] as [_ID],[IDR] as [_IDR]  into [" + newTableName + "] from (select [" + node.TableName + "_MultiRelations].[ID],[" + node.TableName + "_MultiRelations].[IDR] from [" + node.TableName + "_MultiRelations] inner join [" + prevTableName + "] on [" + prevTableName + "].[_ID]=[" + node.TableName + "_MultiRelations].[ID_Relation] union (select [" + node.TableName + "_MultiRelations].[ID],[" + node.TableName + "_MultiRelations].[IDR] from [" + node.TableName + "_MultiRelations] inner join [" + prevTableName + "] on [" + prevTableName + "].[_IDR]=[" + node.TableName + "_MultiRelations].[ID_Relation]))";
-                String com = command.CommandText;
                 command.ExecuteNonQuery();
 
 
@@ -393,7 +392,6 @@ namespace SwdeFileModule
 
                      command.CommandText = "select DISTINCT [_ID],[_IDR] into [" + newTableName + "_tmp] from  ( select [" + node.TableName + "].[_ID],[" + node.TableName + "].[_IDR] from [" + node.TableName + "] inner join [" + prevTableName + "] on [" + node.TableName + "].[" + node.Relation + "]=[" + prevTableName + "].[_ID] union ( select [" + node.TableName + "].[_ID],[" + node.TableName + "].[_IDR] from [" + node.TableName + "] inner join [" + prevTableName + "] on [" + node.TableName + "].[" + node.Relation + "]=[" + prevTableName + "].[_IDR]))";
 
-                     com = command.CommandText;
                      command.ExecuteNonQuery();
 
                      MFilterNode.SubFilters[0].AddValuesToTable(newTableName + "_tmp", newTableName);
@@ -407,7 +405,6 @@ namespace SwdeFileModule
 
                 // UNION also removes duplicates, and the outer DISTINCT keeps the pairs unique.
                 command.CommandText = "select DISTINCT [_ID],[_IDR] into [" + newTableName + "] from (select DISTINCT [" + node.TableName + "].[_ID],[" + node.TableName + "].[_IDR] from [" + node.TableName + "] inner join [" + prevTableName + "] on [" + node.TableName + "].[" + node.Relation + "]=[" + prevTableName + "].[_ID] union (select DISTINCT [" + node.TableName + "].[_ID],[" + node.TableName + "].[_IDR] from [" + node.TableName + "] inner join [" + prevTableName + "] on [" + node.TableName + "].[" + node.Relation + "]=[" + prevTableName + "].[_IDR] ))";
-                String com = command.CommandText;
                 command.ExecuteNonQuery();
 
                               
@@ -426,7 +423,6 @@ namespace SwdeFileModule
         /// </summary>
         public void ForwardTablesFullfilling(string tableType, string oldName, TableReasoningNode node)
         {
-            string command2;
 
             List<KeyValuePair<string, string>> toNodes = new List<KeyValuePair<string, string>>();
             string newTableName;
@@ -460,7 +456,6 @@ namespace SwdeFileModule
 							command.Parameters.AddWithValue("@relacja", fe.Key);
 							command.Parameters.AddWithValue("@relacja2", fe.Key);
 
-							string c = command2 = command.CommandText;
 							command.ExecuteNonQuery();
 							command.Parameters.Clear();
 
@@ -469,7 +464,6 @@ namespace SwdeFileModule
 							// joins are united.
 							command.CommandText = "select DISTINCT [_ID],[_IDR] into [" + newTableName + "] from (select  [_ID],[_IDR] from [" + tt.Key + "] inner join [" + newTableName + "_tmp] on [" + tt.Key + "].[_ID]=[" + newTableName + "_tmp].[" + fe.Key + "] union (select  [_ID],[_IDR] from [" + tt.Key + "] inner join [" + newTableName + "_tmp] on [" + tt.Key + "].[_IDR]=[" + newTableName + "_tmp].[" + fe.Key + "] ))";
 
-							c = command2 = command.CommandText;
 							command.ExecuteNonQuery();
 
 							// The _tmp name is dropped before it is reused below.
@@ -484,14 +478,12 @@ namespace SwdeFileModule
 
 								command.CommandText = "select DISTINCT [" + fe.Key + "] into [" + newTableName + "_tmp] from (select [" + fe.Key + "] from [" + tableType + "] inner join [" + oldName + "] on [" + tableType + "].[_ID]=[" + oldName + "].[_ID] union (select [" + fe.Key + "] from [" + tableType + "] inner join [" + oldName + "] on [" + tableType + "].[_IDR]=[" + oldName + "].[_IDR]))";
 
-								c = command2 = command.CommandText;
 								command.ExecuteNonQuery();
 
 
 								command.CommandText = "select DISTINCT [_ID],[_IDR] into [" + newTableName + "_t] from (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [" + newTableName + "_tmp] on [" + tt.Key + "].[_ID]=[" + newTableName + "_tmp].[" + fe.Key + "] union (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [" + newTableName + "_tmp] on [" + tt.Key + "].[_IDR]=[" + newTableName + "_tmp].[" + fe.Key + "] ))";
 
 
-								c = command2 = command.CommandText;
 								command.ExecuteNonQuery();
 
 
@@ -505,14 +497,12 @@ namespace SwdeFileModule
 
 							command.CommandText = "select DISTINCT [" + fe.Key + "] into [" + newTableName + "_tmp] from ( select [" + fe.Key + "] from [" + tableType + "] inner join [" + oldName + "] on [" + tableType + "].[_ID]=[" + oldName + "].[_ID] union ( select [" + fe.Key + "] from [" + tableType + "] inner join [" + oldName + "] on [" + tableType + "].[_IDR]=[" + oldName + "].[_IDR] ))";
 
-							command2 = command.CommandText;
 							command.ExecuteNonQuery();
 
 
 							command.CommandText = "select DISTINCT [_ID],[_IDR] into [" + newTableName + "] from ( select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [" + newTableName + "_tmp] on [" + tt.Key + "].[_ID]=[" + newTableName + "_tmp].[" + fe.Key + "] union ( select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [" + newTableName + "_tmp] on [" + tt.Key + "].[_IDR]=[" + newTableName + "_tmp].[" + fe.Key + "] ))";
 
 
-							string c = command2 = command.CommandText;
 							command.ExecuteNonQuery();
 
 
@@ -664,9 +654,7 @@ namespace SwdeFileModule
         /// </summary>
         public void Forwarding(string mirrorTable)
         {
-            String command2;
             List<String> toNodes = new List<String>();
-            string newTableName;
 
             foreach (KeyValuePair<string, FieldElement> fe in MFilterNode.SubFilters[0].MBaseProjection.MirrorCollection[mirrorTable].InMemoryTableType.FieldElements)
             {
@@ -690,12 +678,10 @@ namespace SwdeFileModule
 
 
                             
-                            String com = command.CommandText;
                             command.ExecuteNonQuery();
 
                             command.CommandText = "select DISTINCT [_ID],[_IDR] into [Ultimate_Table_" + tt.Key + "] from (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [" + tt.Key + "].[_ID]= [Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "] union (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [" + tt.Key + "].[_IDR]= [Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "] ))";
 
-                            com = command.CommandText;
                             command.ExecuteNonQuery();
 
                             // The scratch name depends only on fe.Key, so it has to be dropped
@@ -717,11 +703,9 @@ namespace SwdeFileModule
 							if (fe.Value.HasBeenChangedToMultiRelation)
 							{
 								command.CommandText = "select DISTINCT [" + fe.Key + "] into [Ultimate_Table_" + fe.Key + "_tmp] from (select [" + fe.Key + "] from [" + mirrorTable + "] inner join [Ultimate_Table_" + mirrorTable + "] on [" + mirrorTable + "].[_ID]=[Ultimate_Table_" + mirrorTable + "].[_ID] union (select [" + fe.Key + "] from [" + mirrorTable + "] inner join [Ultimate_Table_" + mirrorTable + "] on [" + mirrorTable + "].[_IDR]=[Ultimate_Table_" + mirrorTable + "].[_IDR] ))";
-								com = command.CommandText;
 								command.ExecuteNonQuery();
 
 								command.CommandText = "select DISTINCT [_ID],[_IDR] into [Ultimate_Table_" + tt.Key + "_tmp] from (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [" + tt.Key + "].[_ID]= [Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "] union (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [" + tt.Key + "].[_IDR]= [Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "] ))";
-								com = command.CommandText;
 								command.ExecuteNonQuery();
 
 								MFilterNode.SubFilters[0].DeleteTmpTable("Ultimate_Table_" + fe.Key + "_tmp");
@@ -738,13 +722,11 @@ namespace SwdeFileModule
                             command.CommandText = "select DISTINCT [" + fe.Key + "] into [Ultimate_Table_" + fe.Key + "_tmp] from (select [" + fe.Key + "] from [" + mirrorTable + "] inner join [Ultimate_Table_" + mirrorTable + "] on [" + mirrorTable + "].[_ID]=[Ultimate_Table_" + mirrorTable + "].[_ID] union (select [" + fe.Key + "] from [" + mirrorTable + "] inner join [Ultimate_Table_" + mirrorTable + "] on [" + mirrorTable + "].[_IDR]=[Ultimate_Table_" + mirrorTable + "].[_IDR] ))";
 
 
-                            String com = command.CommandText;
                             command.ExecuteNonQuery();
 
 
                             command.CommandText = "select DISTINCT [_ID],[_IDR] into [Ultimate_Table_" + tt.Key + "] from (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [" + tt.Key + "].[_ID]=[Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "] union (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [" + tt.Key + "].[_IDR]=[Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "] ))";
 
-                            command2 = command.CommandText;
                             command.ExecuteNonQuery();
 
 
@@ -772,11 +754,9 @@ namespace SwdeFileModule
                             //pa shodno toj selekciji uqedloniti duplikate. 
                             //ID_Relation uzimam kao naziv polja, zato sto smo dosli sa prethodnom tabelom. u ovom slucaju se dobija kolona _ID. 
                             command.CommandText = "select DISTINCT [ID_Relation] as [" + fe.Key + "] into [Ultimate_Table_" + fe.Key + "_tmp] from ( select [ID_Relation] from [" + mirrorTable + "_MultiRelations] inner join [Ultimate_Table_" + mirrorTable + "] on [" + mirrorTable + "_MultiRelations].[ID]=[Ultimate_Table_" + mirrorTable + "].[_ID] where ([" + mirrorTable + "_MultiRelations].[ApplicationName]='" + tt.Key + "' or [" + mirrorTable + "_MultiRelations].[ApplicationName]='') and [" + mirrorTable + "_MultiRelations].[Relation]='" + fe.Key + "' union ( select [ID_Relation] from [" + mirrorTable + "_MultiRelations] inner join [Ultimate_Table_" + mirrorTable + "] on [" + mirrorTable + "_MultiRelations].[IDR]=[Ultimate_Table_" + mirrorTable + "].[_IDR] where ([" + mirrorTable + "_MultiRelations].[ApplicationName]='" + tt.Key + "' or [" + mirrorTable + "_MultiRelations].[ApplicationName]='') and [" + mirrorTable + "_MultiRelations].[Relation]='" + fe.Key + "' ))";
-                            String com = command.CommandText;
                             command.ExecuteNonQuery();
 
                             command.CommandText = "select DISTINCT [_ID],[_IDR] into [Ultimate_Table_" + tt.Key + "_t] from ( select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "]=[" + tt.Key + "].[_ID] union ( select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "]=[" + tt.Key + "].[_IDR] ))";
-                            com = command.CommandText;
                             command.ExecuteNonQuery();
 
                             MFilterNode.SubFilters[0].AddValuesToTable("Ultimate_Table_" + tt.Key + "_t", "Ultimate_Table_" + tt.Key);
@@ -790,11 +770,9 @@ namespace SwdeFileModule
 							{
 
 								command.CommandText = "select DISTINCT [" + fe.Key + "] into [Ultimate_Table_" + fe.Key + "_tmp] from ( select [" + fe.Key + "] from [" + mirrorTable + "] inner join [Ultimate_Table_" + mirrorTable + "] on [" + mirrorTable + "].[_ID]=[Ultimate_Table_" + mirrorTable + "].[_ID] union ( select [" + fe.Key + "] from [" + mirrorTable + "] inner join [Ultimate_Table_" + mirrorTable + "] on [" + mirrorTable + "].[_IDR]=[Ultimate_Table_" + mirrorTable + "].[_IDR] ))";
-								com = command.CommandText;
 								command.ExecuteNonQuery();
 
 								command.CommandText = "select DISTINCT [_ID],[_IDR] into [Ultimate_Table_" + tt.Key + "_tmp] from (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [" + tt.Key + "].[_ID]=[Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "] union (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [" + tt.Key + "].[_IDR]=[Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "] ))";
-								com = command.CommandText;
 								command.ExecuteNonQuery();
 
 								MFilterNode.SubFilters[0].DeleteTmpTable("Ultimate_Table_" + fe.Key + "_tmp");
@@ -818,7 +796,6 @@ namespace SwdeFileModule
                         {
                             command.CommandText = "select DISTINCT [" + fe.Key + "] into [Ultimate_Table_" + fe.Key + "_tmp] from ( select [" + fe.Key + "] from [" + mirrorTable + "] inner join [Ultimate_Table_" + mirrorTable + "] on [" + mirrorTable + "].[_ID]=[Ultimate_Table_" + mirrorTable + "].[_ID] union  ( select [" + fe.Key + "] from [" + mirrorTable + "] inner join [Ultimate_Table_" + mirrorTable + "] on [" + mirrorTable + "].[_IDR]=[Ultimate_Table_" + mirrorTable + "].[_IDR] ))";
 
-                            String com = command.CommandText;
                             command.ExecuteNonQuery();
                             
 
@@ -826,7 +803,6 @@ namespace SwdeFileModule
                             command.CommandText = "select DISTINCT [_ID],[_IDR] into [Ultimate_Table_" + tt.Key + "_t] from  (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "]=[" + tt.Key + "].[_ID] union  (select [" + tt.Key + "].[_ID],[" + tt.Key + "].[_IDR] from [" + tt.Key + "] inner join [Ultimate_Table_" + fe.Key + "_tmp] on [Ultimate_Table_" + fe.Key + "_tmp].[" + fe.Key + "]=[" + tt.Key + "].[_IDR] ))";
 
 
-                            command2 = command.CommandText;
                             command.ExecuteNonQuery();
 
                             MFilterNode.SubFilters[0].AddValuesToTable("Ultimate_Table_" + tt.Key + "_t", "Ultimate_Table_" + tt.Key);
