@@ -182,10 +182,8 @@ namespace SwdeFileModule
 
             listOfProper.Clear();
 
-            foreach (ApplicationAttribute apAtr in ApplicationAttributes)
+            foreach (ApplicationAttribute attribute in ApplicationAttributes)
             {
-
-                ApplicationAttribute attribute = apAtr;
 
                 if (attribute.Value != "")
                     if (mirror.AttributeTable != null && mirror.AttributeTable.MultiAttributes.ContainsKey(attribute.Attribute.MAttribute.Name))
@@ -245,42 +243,41 @@ namespace SwdeFileModule
 
             foreach (ApplicationRelation relation in ApplicationRelations)
             {
-                ApplicationRelation x = relation;
-                if (x.Identifier != "")
-                    if (mirror.RelationTable != null && (mirror.RelationTable.MultiRelations.ContainsKey(x.Relation.MRelation.Name) || x.Relation.MultiRelation))
+                if (relation.Identifier != "")
+                    if (mirror.RelationTable != null && (mirror.RelationTable.MultiRelations.ContainsKey(relation.Relation.MRelation.Name) || relation.Relation.MultiRelation))
                     {
 
-                        string comm = "INSERT INTO [" + mirror.RelationTable.TableName + "] ([ID],[IDR],[Relation],[ApplicationName],[ID_Relation]) values('" + ID + "','" + IDR + "' ,'" + x.Relation.MRelation.Name + "', '" + x.ReferenceApplicationName + "', '" + x.Identifier + "')";
+                        string comm = "INSERT INTO [" + mirror.RelationTable.TableName + "] ([ID],[IDR],[Relation],[ApplicationName],[ID_Relation]) values('" + ID + "','" + IDR + "' ,'" + relation.Relation.MRelation.Name + "', '" + relation.ReferenceApplicationName + "', '" + relation.Identifier + "')";
 
                         dataBase.CommandText = comm;
 
                         FileDataBaseInserter ins = DataBaseOperationProvider.GetInserter(mirror.RelationTable.TableName);
 
-                        ins.Insert(ID + "," + IDR + "," + x.Relation.MRelation.Name + "," + x.ReferenceApplicationName + "," + x.Identifier);
+                        ins.Insert(ID + "," + IDR + "," + relation.Relation.MRelation.Name + "," + relation.ReferenceApplicationName + "," + relation.Identifier);
                     }
                     else
                     {
-                        if (listOfProper.Contains(x.Relation.MRelation.Name))
+                        if (listOfProper.Contains(relation.Relation.MRelation.Name))
                         {
                             string mtable = mirror.InMemoryTableType.Name + "_MultiRelations";
 
-                            x.Relation.HasBeenChangedToMultiRelation = true;
+                            relation.Relation.HasBeenChangedToMultiRelation = true;
 
-                            string comm = "INSERT INTO [" + mtable + "] ([ID],[IDR],[Relation],[ApplicationName],[ID_Relation]) values('" + ID + "','" + IDR + "' ,'" + x.Relation.MRelation.Name + "', '" + x.ReferenceApplicationName + "', '" + x.Identifier + "')";
+                            string comm = "INSERT INTO [" + mtable + "] ([ID],[IDR],[Relation],[ApplicationName],[ID_Relation]) values('" + ID + "','" + IDR + "' ,'" + relation.Relation.MRelation.Name + "', '" + relation.ReferenceApplicationName + "', '" + relation.Identifier + "')";
                             dataBase.CommandText = comm;
 
 
                             #region divergedPart
                             FileDataBaseInserter ins = DataBaseOperationProvider.GetInserter(mtable);
 
-                            ins.Insert(ID + "," + IDR + "," + x.Relation.MRelation.Name + "," + x.ReferenceApplicationName +
-                                         "," + x.Identifier);
+                            ins.Insert(ID + "," + IDR + "," + relation.Relation.MRelation.Name + "," + relation.ReferenceApplicationName +
+                                         "," + relation.Identifier);
                             #endregion
                             continue;
                         }
 
 
-                        listOfProper.Add(x.Relation.MRelation.Name);
+                        listOfProper.Add(relation.Relation.MRelation.Name);
 
 
 
@@ -288,9 +285,9 @@ namespace SwdeFileModule
                             command += ", ";
                         first = false;
 
-                        command = command + "[" + mirror.BaseRelations[x.Relation.MRelation.Name] + "]";
+                        command = command + "[" + mirror.BaseRelations[relation.Relation.MRelation.Name] + "]";
 
-                        x.Relation.ReferenceApplicationName = x.ReferenceApplicationName;
+                        relation.Relation.ReferenceApplicationName = relation.ReferenceApplicationName;
                     }
             }
 
@@ -302,9 +299,8 @@ namespace SwdeFileModule
 
             first = true;
 
-            foreach (ApplicationAttribute apAtr in ApplicationAttributes)
+            foreach (ApplicationAttribute attribute in ApplicationAttributes)
             {
-                ApplicationAttribute attribute = apAtr;
                 if (attribute.Value != "")
                 {
                     if (mirror.AttributeTable != null && mirror.AttributeTable.MultiAttributes.ContainsKey(attribute.Attribute.MAttribute.Name))
@@ -331,40 +327,39 @@ namespace SwdeFileModule
 
             foreach (ApplicationRelation relation in ApplicationRelations)
             {
-                ApplicationRelation x = relation;
 
-                if (mirror.RelationTable != null && mirror.RelationTable.MultiRelations.ContainsKey(x.Relation.MRelation.Name))
+                if (mirror.RelationTable != null && mirror.RelationTable.MultiRelations.ContainsKey(relation.Relation.MRelation.Name))
                 {
 
                     continue;
                 }
 
 
-                if (x.Relation == null)
+                if (relation.Relation == null)
                     continue;
 
-                if (x.Relation.MultiRelation)
+                if (relation.Relation.MultiRelation)
                     continue;
 
                 // A relation without an identifier has no column in the list above.
-                if (x.Identifier == "")
+                if (relation.Identifier == "")
                     continue;
 
 
-                if (listOfProper.Contains(x.Relation.MRelation.Name))
+                if (listOfProper.Contains(relation.Relation.MRelation.Name))
                 {
                     continue;
                 }
                 else
-                    listOfProper.Add(x.Relation.MRelation.Name);
+                    listOfProper.Add(relation.Relation.MRelation.Name);
 
 
                 if (!first) { command += ", "; commandForInserter += ","; }
                 first = false;
 
-                command = command + "'" + (x.Identifier ?? "").Replace("'", "''") + "'";
+                command = command + "'" + (relation.Identifier ?? "").Replace("'", "''") + "'";
 
-                commandForInserter = commandForInserter + "\"" + x.Identifier + "\"";
+                commandForInserter = commandForInserter + "\"" + relation.Identifier + "\"";
             }
 
             command += ")";

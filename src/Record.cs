@@ -81,17 +81,15 @@ namespace SwdeFileModule
         public SORecord(SwdeFile swdeFile):base(swdeFile)
         {
 
-            String line = handle.LastLine;
             // Skips leftover record-end and irrelevant lines so the header is the current line.
             while (handle.Delimiter.IsRecordEnd(handle.LastLine) || handle.Delimiter.IsIrrelevantLine(handle.LastLine))
             {
                 handle.NextLine();
             }
            
-            string s = swdeFile.LastLine;
             // Text after the first ';' is ignored; fields are comma separated, and field 0 is the
             // base type.
-            string[] slines = s.Split(';')[0].Split(',');
+            string[] slines = swdeFile.LastLine.Split(';')[0].Split(',');
             MBaseType = (BaseType)Enum.Parse(typeof(BaseType), slines[0]);
             Code = slines[1];
             ApplicationType = slines[2];
@@ -245,9 +243,8 @@ namespace SwdeFileModule
                             refTableNames = TableType.Relations.GetTables(TableName + "@" + lines[1]);
                             if (refTableNames != null)
                             {
-                                foreach (string refTab in refTableNames)
+                                foreach (string table in refTableNames)
                                 {
-                                    string table = refTab;
                                     if (handle.MSwdeTablePatterns.MTableTypesCollection.ContainsKey(table))
                                     {
                                         ar.ReferenceApplicationName = table;
@@ -263,9 +260,8 @@ namespace SwdeFileModule
                             refTableNames = TableType.Relations.GetTables(lines[1]);
                             if (refTableNames != null)
                             {
-                                foreach (string refTab in refTableNames)
+                                foreach (string table in refTableNames)
                                 {
-                                    string table = refTab;
                                     if (handle.MSwdeTablePatterns.MTableTypesCollection.ContainsKey(table))
                                     {
                                         ar.ReferenceApplicationName = table;
@@ -296,9 +292,8 @@ namespace SwdeFileModule
                         refTableNames = TableType.Relations.GetTables(TableName + "@" + fr.FieldName);
                         if (refTableNames != null)
                         {
-                            foreach (string refTab in refTableNames)
+                            foreach (string table in refTableNames)
                             {
-                                string table = refTab;
                                 if (handle.MSwdeTablePatterns.MTableTypesCollection.ContainsKey(table))
                                 {
                                     fr.MultiRelations.Add(table, handle.MSwdeTablePatterns.MTableTypesCollection[table]);
@@ -312,9 +307,8 @@ namespace SwdeFileModule
                             refTableNames = TableType.Relations.GetTables(fr.FieldName);
                             if (refTableNames != null)
                             {
-                                foreach (string refTab in refTableNames)
+                                foreach (string table in refTableNames)
                                 {
-                                    string table = refTab;
                                     if (handle.MSwdeTablePatterns.MTableTypesCollection.ContainsKey(table))
                                     {
                                         fr.MultiRelations.Add(table, handle.MSwdeTablePatterns.MTableTypesCollection[table]);

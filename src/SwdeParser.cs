@@ -200,7 +200,6 @@ namespace SwdeFileModule
                     else
                         foreach(GeoRow rg in rd.GetGeoRows(mirrors))
                         {
-                            GeoRow rf=rg;
                             // The geo relation and the layer are created lazily, the first time a
                             // table has geometry, so tables without geometry get no shapefile.
                             if (mirrors[ec.TableName].MMirrorTableRelationToGeoFile == null)
@@ -217,7 +216,7 @@ namespace SwdeFileModule
                             }
 
                             if (mirrors[ec.TableName].MMirrorTableRelationToGeoFile.MGeoLayer != null)
-                                mirrors[ec.TableName].MMirrorTableRelationToGeoFile.MGeoLayer.Insert(rf, ec.TableName);
+                                mirrors[ec.TableName].MMirrorTableRelationToGeoFile.MGeoLayer.Insert(rg, ec.TableName);
                         }
                 }
             }
@@ -230,7 +229,6 @@ namespace SwdeFileModule
                     
                     foreach (GeoRow rg in problematicRecord.Value.GetGeoRows(mirrors))
                     {
-                        GeoRow rf = rg;
                         // Mirrors are looked up here by the row's table type name but by the
                         // record's TableName below; these keys must agree.
                         if (mirrors[problematicRecord.Key.MTableType.Name].MMirrorTableRelationToGeoFile == null)
@@ -253,7 +251,7 @@ namespace SwdeFileModule
                         }
                         if (mirrors[problematicRecord.Value.TableName].MMirrorTableRelationToGeoFile.MGeoLayer != null)
                         {
-                            mirrors[problematicRecord.Value.TableName].MMirrorTableRelationToGeoFile.MGeoLayer.Insert(rf, problematicRecord.Value.TableName);
+                            mirrors[problematicRecord.Value.TableName].MMirrorTableRelationToGeoFile.MGeoLayer.Insert(rg, problematicRecord.Value.TableName);
                         }
                     }
                 }
