@@ -183,8 +183,6 @@ namespace SwdeFileModule
 
             if (relationsExist)
             {
-                string jj = relationsDataReader.GetString(0);
-                string pp = relationsDataReader.GetString(1);
                 // Consumes every side row whose ID and IDR match the current row; a side row that
                 // matches no main row stops the merge for all later rows.
                 while (relationsExist && tableRow.ID == relationsDataReader.GetString(0) && tableRow.IDR == relationsDataReader.GetString(1))

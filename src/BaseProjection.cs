@@ -65,12 +65,8 @@ namespace SwdeFileModule
 
 
 
-                OutBase fStructure = null;
-
                 Serializer ser = new Serializer();
-                fStructure = ser.DeSerializeObject(dir + "konfiguracja.cfg");
-
-                this.MOutBase = fStructure;
+                this.MOutBase = ser.DeSerializeObject(dir + "konfiguracja.cfg");
 
 
                 #region Kompresja bazy przed użyciem.

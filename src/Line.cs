@@ -17,17 +17,13 @@ namespace SwdeFileModule
         //==========================================================================================//
         public IEnumerable<Field> GetFields()
         {
-            Field res;
             // Reads the file's current line at enumeration time, so the file must not advance
             // while fields are consumed.
             string[] fields = handle.LastLine.Split(',');
-            string leftover;
             for (int c = 0; c < fields.Length; c++)
             {
-                leftover = fields[c];
                 // Each field is trimmed; an empty line still yields one empty field.
-                res = new Field(leftover.Trim());
-                yield return res;
+                yield return new Field(fields[c].Trim());
             }
         }
     }

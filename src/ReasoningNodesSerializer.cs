@@ -23,16 +23,13 @@ namespace SwdeFileModule
 
         public ReasoningNodes DeSerializeObject(String filename)
         {
-            ReasoningNodes objectToSerialize;
             using (Stream stream = File.Open(filename, FileMode.Open))
             {
                 BinaryFormatter formatter = new BinaryFormatter();
                 formatter.Binder = new SwdeSerializationBinder();
 
-                Object obj=formatter.Deserialize(stream);
-                objectToSerialize=(ReasoningNodes)obj;
+                return (ReasoningNodes)formatter.Deserialize(stream);
             }
-            return objectToSerialize;
         }
     }
 }

@@ -25,7 +25,7 @@ namespace SwdeFileModule
                 handle.NextLine();
             while (handle.Delimiter.IsRelationDefinition(handle.LastLine))
             {
-                Relation lastRelation = new Relation(handle.LastLine); ;
+                Relation lastRelation = new Relation(handle.LastLine);
                 yield return lastRelation;
                 handle.NextLine();
             }

@@ -18,17 +18,13 @@ namespace SwdeFileModule
 
         public string GetName()
         {
-            string line = handle.LastLine;
-            string s = line.Split(new char[] { ';' })[0].Split(new char[] { ',' })[1].Trim();
-            return s;
+            return handle.LastLine.Split(new char[] { ';' })[0].Split(new char[] { ',' })[1].Trim();
         }
 
         public BaseType GetBaseType()
         {
-            string line = handle.LastLine;
-            string s0 = line.Split(new char[] { ';' })[0].Split(new char[] { ',' })[2].Trim();
-            Type enumType = Type.GetType("SwdeFileModule.BaseType");
-            return (BaseType)Enum.Parse(enumType, s0);
+            string s0 = handle.LastLine.Split(new char[] { ';' })[0].Split(new char[] { ',' })[2].Trim();
+            return (BaseType)Enum.Parse(typeof(BaseType), s0);
 
         }
 

@@ -11,7 +11,7 @@ namespace SwdeFileModule
         public static SortedList<string, string> sectionTypes;
         static SectionDictator()
         {
-            sectionTypes = new SortedList<string, string>(); ;
+            sectionTypes = new SortedList<string, string>();
             sectionTypes.Add("SP;", "SPSection");
             sectionTypes.Add("ST;", "STSection");
             sectionTypes.Add("SN;", "Section");//Section to plik Notowost

@@ -30,16 +30,13 @@ namespace SwdeFileModule
 
         public OutBase DeSerializeObject(String filename)
         {
-            OutBase objectToSerialize;
             using (Stream stream = File.Open(filename, FileMode.Open))
             {
                 BinaryFormatter formatter = new BinaryFormatter();
                 formatter.Binder = new SwdeSerializationBinder();
 
-                Object obj=formatter.Deserialize(stream);
-                objectToSerialize=(OutBase)obj;
+                return (OutBase)formatter.Deserialize(stream);
             }
-            return objectToSerialize;
         }
     }
 }

@@ -64,8 +64,7 @@ namespace SwdeFileModule
             Selected = (Boolean) info.GetValue("Selected", typeof (Boolean));
             for (int i=1 ; i<=count ;i++)
             {
-                TableReasoningNode node=null;
-            node = (TableReasoningNode) info.GetValue("TableReasoningNode_" + i, typeof (TableReasoningNode));
+                TableReasoningNode node = (TableReasoningNode) info.GetValue("TableReasoningNode_" + i, typeof (TableReasoningNode));
             node.Parent = this;
                Nodes.Add(node);
             }
