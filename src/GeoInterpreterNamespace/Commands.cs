@@ -34,7 +34,7 @@ namespace SwdeFileModule.GeoInterpreterNamespace
 
             dictionary.xmlValuator = new XmlValuator(Path);
 
-            DictionaryCollection.Directories.Add(Name, dictionary);
+            DictionaryCollection.Dictionaries.Add(Name, dictionary);
         }
     }
 
@@ -44,10 +44,10 @@ namespace SwdeFileModule.GeoInterpreterNamespace
         {
             string dict = "GetDictionaryValue\\((" + LineReader.name + ",)+" + LineReader.name + "\\)";
 
-            string a = "((" + LineReader.name + ")|(" + dict + "))";
+            string getter = "((" + LineReader.name + ")|(" + dict + "))";
 
             // Anchored at the end, so a1 runs to the last parenthesis, past those of a dictionary call.
-            string generDesc = "GenerateDescription\\((?<a1>(" + a + ",)+" + a + ")\\)$";
+            string generDesc = "GenerateDescription\\((?<a1>(" + getter + ",)+" + getter + ")\\)$";
 
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(generDesc);
 

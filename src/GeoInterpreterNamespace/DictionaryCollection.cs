@@ -4,7 +4,7 @@ namespace SwdeFileModule.GeoInterpreterNamespace
 {
     public class DictionaryCollection
     {
-        public static SortedList<string, Dictionary> Directories = new SortedList<string, Dictionary>();
+        public static SortedList<string, Dictionary> Dictionaries = new SortedList<string, Dictionary>();
     }
 
 

@@ -25,7 +25,7 @@ namespace SwdeFileModule.GeoInterpreterNamespace
 
     public class DictionaryCall : TextValue
     {
-        public Dictionary MDirectory;
+        public Dictionary MDictionary;
         public TextValue[] Arguments;
 
 
@@ -42,7 +42,7 @@ namespace SwdeFileModule.GeoInterpreterNamespace
 
             string[] splited = collection[0].Groups["a1"].Value.Split(',');
 
-            MDirectory = DictionaryCollection.Directories[splited[0].Substring(1, splited[0].Length - 2)];
+            MDictionary = DictionaryCollection.Dictionaries[splited[0].Substring(1, splited[0].Length - 2)];
 
             for (int i = 1; i < splited.Length; i++)
             {
@@ -58,7 +58,7 @@ namespace SwdeFileModule.GeoInterpreterNamespace
 
         public string GetValue()
         {
-            return MDirectory.GetValue(Arguments);
+            return MDictionary.GetValue(Arguments);
         }
 
         #endregion
