@@ -5,22 +5,22 @@ namespace SwdeFileModule
 
     public static class ErrorContainer
     {
-        private static StreamWriter fileIDS;
+        private static StreamWriter errorFile;
 
         public static void Init(string projectFolder)
         {
             try
             {
-                if (fileIDS != null)
+                if (errorFile != null)
                 {
-                    fileIDS.Flush();
-                    fileIDS.Close();
+                    errorFile.Flush();
+                    errorFile.Close();
                 }
-                fileIDS = new StreamWriter(projectFolder + @"bledy.txt",
+                errorFile = new StreamWriter(projectFolder + @"bledy.txt",
                     true, Encoding.GetEncoding("ISO-8859-2"));
 
-                fileIDS.WriteLine("Raport błędów");
-                fileIDS.Flush();
+                errorFile.WriteLine("Raport błędów");
+                errorFile.Flush();
             }
             catch
             { }
@@ -30,13 +30,13 @@ namespace SwdeFileModule
         {
             try
             {
-                if (fileIDS != null)
+                if (errorFile != null)
                 {
-                    fileIDS.WriteLine(info);
-                    fileIDS.WriteLine("--------------------------");
-                    fileIDS.WriteLine(SwdeFile.GetError());
-                    fileIDS.WriteLine("--------------------------");
-                    fileIDS.Flush();
+                    errorFile.WriteLine(info);
+                    errorFile.WriteLine("--------------------------");
+                    errorFile.WriteLine(SwdeFile.GetError());
+                    errorFile.WriteLine("--------------------------");
+                    errorFile.Flush();
                 }
             }
             catch
@@ -47,11 +47,11 @@ namespace SwdeFileModule
         {
             try
             {
-                if (fileIDS != null)
+                if (errorFile != null)
                 {
-                    fileIDS.Flush();
-                    fileIDS.Close();
-                    fileIDS = null;
+                    errorFile.Flush();
+                    errorFile.Close();
+                    errorFile = null;
                 }
             }
             catch

@@ -14,25 +14,25 @@ namespace SwdeFileModule
         public string Directory;
         public string ObjectName;
 
-        StreamWriter fileIDS;
+        StreamWriter stagedFile;
 
         public FileDataBaseInserter(String directory, String objectName, String fields)
         {
             Directory = directory;
             ObjectName = objectName;
-            fileIDS = new StreamWriter(directory + objectName + ".txt", false, System.Text.Encoding.GetEncoding("ISO-8859-2"));
-            fileIDS.WriteLine(fields);
+            stagedFile = new StreamWriter(directory + objectName + ".txt", false, System.Text.Encoding.GetEncoding("ISO-8859-2"));
+            stagedFile.WriteLine(fields);
         }
 
         public void Insert(String row)
         {
-            fileIDS.WriteLine(row);
+            stagedFile.WriteLine(row);
         }
 
         public void BulkInsertAndCleanUp(OleDbCommand command)
         {
-            fileIDS.Flush();
-            fileIDS.Close();
+            stagedFile.Flush();
+            stagedFile.Close();
 
             // The staged file's first line holds the field names, so the Jet text driver reads it
             // as the header and the columns line up with the table's.
