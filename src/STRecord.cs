@@ -23,8 +23,8 @@ namespace SwdeFileModule
 
         public BaseType GetBaseType()
         {
-            string s0 = handle.LastLine.Split(new char[] { ';' })[0].Split(new char[] { ',' })[2].Trim();
-            return (BaseType)Enum.Parse(typeof(BaseType), s0);
+            string baseType = handle.LastLine.Split(new char[] { ';' })[0].Split(new char[] { ',' })[2].Trim();
+            return (BaseType)Enum.Parse(typeof(BaseType), baseType);
 
         }
 
